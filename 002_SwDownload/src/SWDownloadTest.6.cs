@@ -8,7 +8,7 @@ using System.Linq;
 
 using QC.QMSLPhone;
 
-using UnitDetector;
+using RALNOZA.QUATETRA;
 
 namespace SwDownload
 {

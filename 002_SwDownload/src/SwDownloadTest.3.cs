@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Collections.Generic;
 using QC.QTMDotNetKernelInterface;
 using QC.QTMDotNetKernelInterface.Environment;
-using QC.QTMDotNetKernelInterface.Utilities;
 using QC.QMSLPhone;
 using System.Timers;
 using System.Management;

@@ -4,21 +4,52 @@ using Microsoft.Win32;
 using System.Management;
 using System.Threading;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using QC.QTMDotNetKernelInterface;
-using QC.QTMDotNetKernelInterface.StandardTest;
 using QC.QTMDotNetKernelInterface.Environment;
-using QC.QMSLHost;
 using QC.QMSLPhone;
 using System.ComponentModel;
 using System.Windows.Forms;
-using QC.QSPRHost2Target;
-using Unit_Detector;
+using RALNOZA.QUATETRA;
 
 namespace SwDownload
 {
     public partial class SwDownloadTest : QSPRTest 
     {
         #region Variables
+
+        private Phone phone;
+        // MAX_EMMC_USER_PARTITION_ENTRY covers the ten file pairs of the multi-file steps and is
+        // also the retry count of the QCN steps; NV reads take MAX_IMAGE_DIGEST_ENTRY bytes, which
+        // must fit a short.
+        private const int MAX_IMAGE_DIGEST_ENTRY = 128;
+        private const int MAX_EMMC_USER_PARTITION_ENTRY = 10;
+        private const int MAX_META_BUILD_SEARCH_FILE_ENTRY = 256;
+
+        [DllImport("msvcrt.dll", EntryPoint = "memset", CallingConvention = CallingConvention.Cdecl)]
+        static extern IntPtr memset(byte[] dest, int c, int count);
+
+        [DllImport("msvcrt.dll", EntryPoint = "memcmp", CallingConvention = CallingConvention.Cdecl)]
+        static extern int memcmp(byte[] b1, byte[] b2, UIntPtr count);
+
+        private string errorInfo = "", rawprogramfile = "", swDirectoryName = "", sSwDownloadErrorInfo = "", sCallBackInfo = "",
+            sPartitionFileName = "", sCefsModemFileName = "", sDeviceBootLoader_FileName = "", sQFailSafeBootLoader_FileName = "",
+            sOSBootLoader_FileName = "", sModem_FileName = "", sApps_FileName = "", sAppsBootLoader_FileName = "", sWinMobile_FileName = "",
+            sDSP1FileName = "", sDSP2FileName = "", sMBR_FileName = "", sADSP_FileName = "", sSPC = "", sStorageFile = "",
+            sAutoRestoreBackupName = "", sHexFileName = "", sARMPRGFileName = "", sTrustZone = "", sRofs1 = "", sRofs2 = "", sRofs3 = "",
+            sLocalFile = "", sPriBootLoader_FileName = "", sQCSecBootLoader_FileName = "", sQCSecBootLoaderHeader_FileName = "",
+            sOEMSecBootLoader_FileName = "", sOEMSecBootLoaderHeader_FileName = "", sModemFileHeader_FileName = "",
+            sAppsFileHeader_FileName = "", sAppsBootLoaderFileHeader_FileName = "", swVersion = "", compileDate = "", skipFiles = "",
+            fastbootFlashRegular = "", fastbootEraseRegular = "", fastbootRebootRegular = "", nvInputValue = "", nvType = "", nvOutputValue = "";
+        private SelectOption calculateThroughput, bUseDirectoryPathFromQUATETRA, bUseEmergDL, bOverridePrtnTable, bUseTrustedMode,
+            bClearErrorLog, bOverrideModelCheck, bSkipReset, bDoAutoRestoreBackup, bUploadArmProg, bUseCustomArmProg, bSkipGoToDownload, bUseQpst;
+        private ArmPrgID armprgID;
+        private double swDownloadThroughput, swDownloadTestTime;
+        private int iQMSLErrorCode, iSwDownloadErrCode, iPortNumber, iComportTimeOut, iSleepTimeToDOWNLOADmode, iSleepTimeToGOcommand,
+            nvID, nvNumBytes, efsSyncTimeout, totalNumOfFiles;
+        private bool nvEfsSync;
+        private long totalFilesSizeBytes, totalTimeSpentInMilliSecs;
+        private DateTime startTime;
 
         /// <summary>
         /// Maps an error code to its enum name for the debug log. Codes not listed return an empty
@@ -727,7 +758,7 @@ namespace SwDownload
             string path = Path.GetDirectoryName(hostFileName);
             string filename = Path.GetFileName(hostFileName);
 
-            if (backup_Option == SelectBackupRestoreOption.SerialNumber)
+            if (backup_Option == SelectBackupRestoreOption.SN)
             {
                 string serialNumber = "";
                 GetGlobalVariable("SN", out serialNumber);
