@@ -741,8 +741,8 @@ namespace SwDownload
                 this.UpdateDebugWindow("------------------QPHONEMS_UploadQcnFileToPhone----------------");
 
                 // Order here is port, then panel, then SN, each inserted at the first dot. So
-                // "nv.qcn" with port 5, panel 2 and SN "ABC" becomes "nv52ABC.qcn". The download
-                // step must build the same name for this file to be found.
+                // "nv.qcn" with port 5, panel 2 and SN "ABC" becomes "nv52ABC.qcn". The backup
+                // step QPHONEMS_BackupNVFromMobileToQCN builds the same name, so its file is found.
                 if (addPortNumToFile == SelectOption.Yes)
                 {
                     string dir = Path.GetDirectoryName(qcnFile);

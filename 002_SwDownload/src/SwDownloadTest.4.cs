@@ -136,14 +136,14 @@ namespace SwDownload
                             								(byte) bSkipGoToDownload,
                             								iSleepTimeToDOWNLOADmode,
                             								iSleepTimeToGOcommand,
-                                                            out uiQMSL_error);
+                                                            ref uiQMSL_error);
 
                         // Any non-zero code is a failure. The detailed text is fetched only after
                         // the code is known to be non-zero.
                         if (uiQMSL_error != 0)
                         {
                             QMSLErrorCode = (int)uiQMSL_error;
-                            phone.GetLastSoftwareDownloadErrorInfo(out sErrorInfo);
+                            phone.GetLastSoftwareDownloadErrorInfo(ref sErrorInfo);
                             this.UpdateDebugWindow("Failed to program the device: " + sErrorInfo + " ErrorCode: " + DisplayInfoOnSwDownloadErrorCode(QMSLErrorCode));
                             
                             SwDownloadErrorInfo = sErrorInfo;
@@ -278,7 +278,7 @@ namespace SwDownload
                             // This keeps the raw library code. The text shown in the window comes
                             // from DisplayInfoOnSwDownloadErrorCode.
                             QMSLErrorCode = (int)uiQMSL_error;
-                            phone.GetLastSoftwareDownloadErrorInfo(out sErrorInfo);
+                            phone.GetLastSoftwareDownloadErrorInfo(ref sErrorInfo);
                             this.UpdateDebugWindow("Failed to program the device: " + sErrorInfo);
 							this.UpdateDebugWindow("ErrorCode: " + DisplayInfoOnSwDownloadErrorCode(QMSLErrorCode));
                             
@@ -367,7 +367,7 @@ namespace SwDownload
                         if (uiQMSL_error != 0)
                         {
                             QMSLErrorCode = (int)uiQMSL_error;
-                            phone.GetLastSoftwareDownloadErrorInfo(out sErrorInfo);
+                            phone.GetLastSoftwareDownloadErrorInfo(ref sErrorInfo);
 
                             this.UpdateDebugWindow("Failed to program the device: " + sErrorInfo);
 							this.UpdateDebugWindow("ErrorCode: " + DisplayInfoOnSwDownloadErrorCode(QMSLErrorCode));
@@ -430,7 +430,7 @@ namespace SwDownload
                         if (uiQMSL_error != 0)
                         {
                             QMSLErrorCode = (int)uiQMSL_error;
-                            phone.GetLastSoftwareDownloadErrorInfo(out sErrorInfo);
+                            phone.GetLastSoftwareDownloadErrorInfo(ref sErrorInfo);
 
                             this.UpdateDebugWindow("Failed to program the device: " + sErrorInfo);
 							this.UpdateDebugWindow("ErrorCode: " + DisplayInfoOnSwDownloadErrorCode(QMSLErrorCode));

@@ -18,7 +18,7 @@ namespace SwDownload
         #region Test Methods
 
         /// <summary>
-        /// Backs up NV data to a QCN file whose name may get panel, port and serial suffixes.
+        /// Backs up NV data to a QCN file whose name may get port, panel and serial suffixes.
         /// Returns false with SwDownloadErrCode 1169 if no phone connects. Other failures return
         /// false with the exception message in codeStringVal.
         /// </summary>
@@ -48,6 +48,19 @@ namespace SwDownload
                 string path;
                 string file;
                 string sPanelNumber;
+                // QPST_BATCHFILE_PORT_TO_FILENAME
+                if (addPortNumToFile == SelectOption.Yes)
+                {
+                    // Every suffix goes in at the same first dot, so suffixes pile up in step
+                    // order. Port 5, panel 2 and serial S1 turn "nv.qcn" into "nv52S1.qcn", the
+                    // name QPHONEMS_UploadQcnFileToPhone looks for. Reordering these blocks
+                    // changes the file name.
+                    path = System.IO.Path.GetDirectoryName(targetFileLocation);
+                    file = System.IO.Path.GetFileName(targetFileLocation);
+                    file = file.Insert(file.IndexOf('.'), iPortNumber.ToString());
+                    targetFileLocation =  System.IO.Path.Combine(path, file);
+                }
+
                 // QPST_BATCHFILE_ADD_PANEL
                 if (addPanelNumber == SelectOption.Yes)
                 {
@@ -68,18 +81,6 @@ namespace SwDownload
                     {
                         UpdateDebugWindow("Failed to find the the Panel (DUT_INDEX)");
                     }
-                }
-
-                // QPST_BATCHFILE_PORT_TO_FILENAME
-                if (addPortNumToFile == SelectOption.Yes)
-                {
-                    // Every suffix goes in at the same first dot, so suffixes pile up in step
-                    // order. Panel 2, port 5 and serial S1 turn "nv.qcn" into "nv25S1.qcn".
-                    // Reordering these blocks changes the file name.
-                    path = System.IO.Path.GetDirectoryName(targetFileLocation);
-                    file = System.IO.Path.GetFileName(targetFileLocation);
-                    file = file.Insert(file.IndexOf('.'), iPortNumber.ToString());
-                    targetFileLocation =  System.IO.Path.Combine(path, file);
                 }
 
                 // QPST_BATCHFILE_SERIALNO_TO_FILENAME

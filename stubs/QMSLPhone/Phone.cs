@@ -425,7 +425,6 @@ namespace QC.QMSLPhone
         private long Program(string rawProgram, string patch, Func<string, string> find)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            Connected("Program");
             XmlDocument xml = new XmlDocument();
             try { xml.LoadXml(System.Text.Encoding.UTF8.GetString(Read(rawProgram))); }
             catch (XmlException e) { throw Fail(this, "Bad rawprogram " + rawProgram + ": " + e.Message); }
@@ -450,6 +449,7 @@ namespace QC.QMSLPhone
         private void Program(string rawProgram, string patch, ref float sizeMB, ref float throughput)
         {
             Stopwatch watch = Stopwatch.StartNew();
+            Connected("Program");
             string dir = Path.GetDirectoryName(rawProgram);
             long bytes = Program(rawProgram, patch, n => Path.Combine(dir, n));
             Downloaded(rawProgram, watch, bytes, ref sizeMB, ref throughput);
@@ -470,6 +470,7 @@ namespace QC.QMSLPhone
             string raw6, string patch6, string raw7, string patch7, string raw8, string patch8, string raw9, string patch9, string raw10, string patch10, ref float sizeMB, ref float throughput, int numberOfFiles)
         {
             Stopwatch watch = Stopwatch.StartNew();
+            Connected();
             string[] raws = { raw1, raw2, raw3, raw4, raw5, raw6, raw7, raw8, raw9, raw10 };
             string[] patches = { patch1, patch2, patch3, patch4, patch5, patch6, patch7, patch8, patch9, patch10 };
             long bytes = 0;
@@ -484,6 +485,7 @@ namespace QC.QMSLPhone
         public void QPHONEMS_UploadEmmcMetaBuildContent_FireHose(SWDL_eMMC_MetaBuild_ContentFileList list, ref float sizeMB, ref float throughput)
         {
             Stopwatch watch = Stopwatch.StartNew();
+            Connected();
             string[] search = list.pSearchFileList.swdl_searchfileentry.Take(list.pSearchFileList.iNumOfSearchFileEntry).Select(e => e.sSearchFileName).ToArray();
             Func<string, string> find = n => search.FirstOrDefault(f => Path.GetFileName(f) == Path.GetFileName(n)) ?? n;
             long bytes = 0;
