@@ -498,7 +498,7 @@ namespace QC.QMSLPhone
         {
             Call();
             using (SHA256 sha = SHA256.Create())
-                sha256 = BitConverter.ToString(sha.ComputeHash(Read(file))).Replace("-", "");
+                sha256 = BitConverter.ToString(sha.ComputeHash(Read(file))).Replace("-", "").ToLowerInvariant();
         }
 
         public void QPHONEMS_FireHoseSetBuildValidationDigest(SWDL_UserPartitionHashList list)

@@ -12,7 +12,7 @@ namespace MetaBuildParser
     /// windows_root_path, relative to the contents.xml) and the files it gives for download
     /// (download_file, partition_file, partition_patch_file: file_name and file_path). An entry or
     /// file_path with a storage_type or flavor attribute is used only for that storage type or
-    /// flavor.
+    /// flavor; a file_path for the flavor comes before one for every flavor.
     /// </summary>
     public class MetaBuildParser
     {
@@ -80,7 +80,8 @@ namespace MetaBuildParser
                     string name = entry.SelectSingleNode("file_name")?.InnerText.Trim();
                     if (string.IsNullOrEmpty(name))
                         throw new Exception("An entry of build " + build.SelectSingleNode("name")?.InnerText + " has no file_name");
-                    XmlNode folder = entry.SelectNodes("file_path").Cast<XmlElement>().FirstOrDefault(p => Fits(p, "flavor", productFlavor));
+                    XmlNode folder = entry.SelectNodes("file_path").Cast<XmlElement>().Where(p => Fits(p, "flavor", productFlavor))
+                        .OrderBy(p => p.HasAttribute("flavor") ? 0 : 1).FirstOrDefault();
                     string file = Path.GetFullPath(Path.Combine(root, (folder == null ? "" : folder.InnerText.Trim()).Replace('\\', '/'), name));
                     if (checkFilesExist && !File.Exists(file))
                         throw new FileNotFoundException("File " + file + " of the content file does not exist");
