@@ -421,15 +421,20 @@ namespace QC.QMSLPhone
             return bytes;
         }
 
+        private IEnumerable<XmlElement> Entries(string rawProgram)
+        {
+            XmlDocument xml = new XmlDocument();
+            try { xml.LoadXml(System.Text.Encoding.UTF8.GetString(Read(rawProgram))); }
+            catch (XmlException e) { throw Fail(this, "Bad rawprogram " + rawProgram + ": " + e.Message); }
+            return xml.GetElementsByTagName("program").Cast<XmlElement>().ToList();
+        }
+
         /// <summary>Programs the images that a rawprogram XML names, then checks its patch file.</summary>
         private long Program(string rawProgram, string patch, Func<string, string> find)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            XmlDocument xml = new XmlDocument();
-            try { xml.LoadXml(System.Text.Encoding.UTF8.GetString(Read(rawProgram))); }
-            catch (XmlException e) { throw Fail(this, "Bad rawprogram " + rawProgram + ": " + e.Message); }
             long bytes = 0;
-            foreach (XmlElement entry in xml.GetElementsByTagName("program"))
+            foreach (XmlElement entry in Entries(rawProgram))
             {
                 string name = entry.GetAttribute("filename");
                 if (name.Length == 0)
@@ -611,7 +616,15 @@ namespace QC.QMSLPhone
 
         public void QPHONEMS_ReadEmmcImage(string rawProgram, string patch, string dir, string physicalDrive, string targetFolder, ref uint status)
         {
-            status = Status(() => Send(dir, rawProgram, patch));
+            status = Status(() =>
+            {
+                Call("QPHONEMS_ReadEmmcImage");
+                Read(Path.Combine(dir, patch));
+                foreach (XmlElement entry in Entries(Path.Combine(dir, rawProgram)))
+                    if (entry.GetAttribute("filename").Length > 0 && long.TryParse(entry.GetAttribute("start_sector"), out long start))
+                        File.WriteAllBytes(Path.Combine(targetFolder, entry.GetAttribute("filename")), ReadSectors(uint.Parse(entry.GetAttribute("physical_partition_number")),
+                            start, long.Parse(entry.GetAttribute("num_partition_sectors")), uint.Parse(entry.GetAttribute("SECTOR_SIZE_IN_BYTES"))));
+            });
         }
         #endregion
     }

@@ -1,5 +1,5 @@
 // Stand-in for the phone library's Utility class (QC.QMSLPhone): hex conversions and the machine's
-// drive list.
+// drives, with their devices from the Windows stand-in's mount-table lookup.
 using System;
 using System.Globalization;
 using System.IO;
@@ -32,15 +32,9 @@ namespace QC.QMSLPhone
             drives = DriveInfo.GetDrives().Select(d => d.Name).ToArray();
         }
 
-        /// <summary>The device that backs a mounted drive, from this machine's mount table.</summary>
         public void GetPhyscalDriveLetterThroughInterop(string logical, out string physical)
         {
-            string mount = logical.TrimEnd('\\', '/');
-            if (mount.Length == 0) mount = "/";
-            physical = File.ReadAllLines("/proc/mounts").Select(l => l.Split(' '))
-                .Where(f => f.Length > 1 && f[1] == mount).Select(f => f[0]).LastOrDefault();
-            if (physical == null)
-                throw new IOException("No physical drive for " + logical);
+            physical = new LogicalToPhysical.LogicalToPhysicalDriveInterop().GetPhysicalDrive(logical);
         }
     }
 }

@@ -83,6 +83,18 @@ namespace SwDownload.Tests
         }
 
         [Fact]
+        public void FlattenCopiesTheFilesAndOverwritesOnlyWhenTold()
+        {
+            string flat = Path.Combine(build, "flat");
+            Write("flat/boot.img", "OLD");
+            Assert.Contains("PASS", Station.Run(0, "EMMCDownload.Utility_FlattenMetaBuild " + Path.Combine(build, "contents.xml") + " " + flat + " asic eMMC False"));
+            Assert.Equal("OLD", File.ReadAllText(Path.Combine(flat, "boot.img")));
+            Assert.Contains("PASS", Station.Run(0, "EMMCDownload.Utility_FlattenMetaBuild " + Path.Combine(build, "contents.xml") + " " + flat + " asic eMMC True"));
+            Assert.Equal("BOOT", File.ReadAllText(Path.Combine(flat, "boot.img")));
+            Assert.True(File.Exists(Path.Combine(flat, "patch0.xml")));
+        }
+
+        [Fact]
         public void RawProgramTypeAndFileNames()
         {
             RawProgram rawProgram = new RawProgram { RawProgramFile = Path.Combine(build, "common/emmc/rawprogram0.xml") };

@@ -10,6 +10,12 @@ namespace SwDownload.Tests
     /// <summary>Runs step lists through the station stand-in's runner and keeps what it printed.</summary>
     public static class Station
     {
+        /// <summary>Mono keeps the registry in files; the tests keep theirs in a folder of their own.</summary>
+        static Station()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Folder());
+        }
+
         public static string Run(int expectedExit, params string[] lines)
         {
             TextWriter console = Console.Out;
