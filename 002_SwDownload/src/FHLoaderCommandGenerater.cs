@@ -223,7 +223,7 @@ namespace SwDownload
             this.ResetConfigurationArgumentTable();
             this.ValidationMode = uiValidationMode;
             this.MaxPayloadSizeToTargetInBytes = uiMaxPayloadSizeInBytes;
-            if (this.DeviceType.ToLower() != "emmc")
+            if (strMemoryName.ToLower() != "emmc")
             {
                 this.DeviceType = "\"" + strMemoryName.ToLower() + "\"";
             }

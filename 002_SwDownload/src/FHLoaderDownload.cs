@@ -1301,7 +1301,8 @@ namespace SwDownload
                         fs.Write(digest, 0, digest.GetLength(0));
                         fs.Close();
                     }
-                    FHLoader_SendSingleImage(@"C:\TEMP\size_" + comPort + ".bin", partitionNumber, startSector.ToString());
+                    if (!FHLoader_SendSingleImage(@"C:\TEMP\size_" + comPort + ".bin", partitionNumber, startSector.ToString()))
+                        return false;
                     UpdateDebugWindow("Download image file successfully\r\n");
                     return true;
                 }
@@ -1405,7 +1406,7 @@ namespace SwDownload
                     String line = "", hash="", actual_img_digest = "";
                     System.IO.StreamReader readFile = new System.IO.StreamReader(Path.Combine(imageDir, LocalDigest));
                     // If the local digest file is empty, hash stays empty. The step then passes
-                    // only when the target file has no more than 8 bytes.
+                    // only when the target file has no more than 14 bytes.
                     if ((line = readFile.ReadLine()) != null)
                     {
                         string[] substr = line.Split(' ');
@@ -1421,15 +1422,17 @@ namespace SwDownload
                     int bytesRead = 0;
                     while ((fileContent = fileObject.ReadByte()) != -1)
                     {
-                        // Collects the bytes at offsets 8 through 39 as uppercase two-digit hex.
-                        // Offsets 0 to 7 hold the size field of the record written by
-                        // FHUtil_SendImageSizeAndDigest.
-                        if ((bytesRead >= 8) && (bytesRead < 40))
+                        // Collects the bytes at offsets 14 through 45 as uppercase two-digit hex.
+                        // Offsets 0 to 7 hold the size field and 8 to 13 the pad of the record
+                        // written by FHUtil_SendImageSizeAndDigest.
+                        if ((bytesRead >= 14) && (bytesRead < 46))
                         {
                             actual_img_digest += String.Format("{0:X2}", (byte)fileContent);
                         }
                         bytesRead = bytesRead + 1;
                     }
+                    // Closed so that the next check of the same record can open it again.
+                    fileObject.Close();
                     // String.Equals is ordinal and case-sensitive, so the local hash must be
                     // written in uppercase hex to match.
                     if (actual_img_digest.Equals(hash))
@@ -1585,7 +1588,7 @@ namespace SwDownload
         {
             try
             {
-                fullDigestPath =  DigestFilename + PathSeparator + DigestPath;
+                fullDigestPath =  DigestPath + PathSeparator + DigestFilename;
                 return true; 
             }
             catch (Exception e)
