@@ -114,6 +114,17 @@ namespace SwDownload.Tests
         }
 
         [Fact]
+        public void LogicalDriveNameIsCheckedBeforeItsPhysicalDriveIsAsked()
+        {
+            string output = Station.Run(1, "EMMCDownload.Util_LogicalDriveToPhysicalDrive E: \"E:,F:\" 1 0", "EMMCDownload.Util_LogicalDriveToPhysicalDrive E \"\" 1 0",
+                "EMMCDownload.Util_LogicalDriveToPhysicalDrive E:\\ \"\" 2 0");
+            Assert.Contains("out EMMCDownloadErrCode = 2102", output);
+            Assert.Contains("out EMMCDownloadErrCode = 2103", output);
+            Assert.Contains("No physical drive behind \\\\.\\E:", output);
+            Assert.Contains("out EMMCDownloadErrCode = 2104", output);
+        }
+
+        [Fact]
         public void EmmcImageIsWrittenThenReadBack()
         {
             File.WriteAllBytes(Path.Combine(build, "boot.img"), Enumerable.Repeat((byte)0x5A, 700).ToArray());
