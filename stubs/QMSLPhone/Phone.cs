@@ -405,9 +405,9 @@ namespace QC.QMSLPhone
         }
 
         /// <summary>Sends files found in a folder; empty names are not sent. Returns the bytes sent.</summary>
-        private long Send(string dir, params string[] files)
+        private long Send(string dir, string[] files, [CallerMemberName] string caller = "")
         {
-            Connected("Send");
+            Connected(caller);
             long bytes = 0;
             float size = 0, throughput = 0;
             foreach (string name in files.Where(f => !string.IsNullOrEmpty(f)))
@@ -553,36 +553,36 @@ namespace QC.QMSLPhone
         public void UploadSB2MultiImage(string dir, string partition, string dbl, string fsbl, string osbl, string modem, string apps, string appsBootLoader, string winMobile, string dsp1, string dsp2, string mbr, string adsp,
             byte useEmergDL, byte overridePrtnTable, byte useTrustedMode, string spc, byte clearErrorLog, string storageFile, byte overrideModelCheck, byte skipReset, byte useCustomArmProg, int armPrgId)
         {
-            Send(dir, partition, dbl, fsbl, osbl, modem, apps, appsBootLoader, winMobile, dsp1, dsp2, mbr, adsp);
+            Send(dir, new[] { partition, dbl, fsbl, osbl, modem, apps, appsBootLoader, winMobile, dsp1, dsp2, mbr, adsp });
         }
 
         public void QPHONEMS_UploadSB1MultiImage(string folder, string armprg, string partition, string pbl, string qcsbl, string qcsblhd, string oemsbl, string oemsblhd, string modem, string modemhd,
             string apps, string appshd, string appsbl, string appsblhd, string winmobile, string dsp1, string mbr, string adsp, string cefs,
             byte overridePrtnTable, byte useTrustedMode, byte skipGoToDownload, int sleepToDownloadModeMs, int sleepToGoMs, ref uint errorCode)
         {
-            errorCode = Status(() => Send(folder, armprg, partition, pbl, qcsbl, qcsblhd, oemsbl, oemsblhd, modem, modemhd, apps, appshd, appsbl, appsblhd, winmobile, dsp1, mbr, adsp, cefs));
+            errorCode = Status(() => Send(folder, new[] { armprg, partition, pbl, qcsbl, qcsblhd, oemsbl, oemsblhd, modem, modemhd, apps, appshd, appsbl, appsblhd, winmobile, dsp1, mbr, adsp, cefs }));
         }
 
         public void QPHONEMS_UploadSB2MultiImage(string folder, string armprg, string partition, string dbl, string fsbl, string osbl, string modem, string apps, string appsbl, string winmobile,
             string dsp1, string dsp2, string mbr, string adsp, string trustZone, string rofs1, string rofs2, string rofs3, string cefsModem,
             byte overridePrtnTable, byte useTrustedMode, byte skipGoToDownload, int sleepToDownloadModeMs, int sleepToGoMs, out uint errorCode)
         {
-            errorCode = Status(() => Send(folder, armprg, partition, dbl, fsbl, osbl, modem, apps, appsbl, winmobile, dsp1, dsp2, mbr, adsp, trustZone, rofs1, rofs2, rofs3, cefsModem));
+            errorCode = Status(() => Send(folder, new[] { armprg, partition, dbl, fsbl, osbl, modem, apps, appsbl, winmobile, dsp1, dsp2, mbr, adsp, trustZone, rofs1, rofs2, rofs3, cefsModem }));
         }
 
         public void QPHONEMS_UploadEmmcUserParitionImage(string armPrg, string image, byte useTrustedMode, byte skipGoToDownload, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
-            errorCode = Status(() => Send(null, armPrg, image));
+            errorCode = Status(() => Send(null, new[] { armPrg, image }));
         }
 
         public void QPHONEMS_UploadNORImage(string armPrg, string mbn, byte skipGoToDownload, byte downloadReset, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
-            errorCode = Status(() => Send(null, armPrg, mbn));
+            errorCode = Status(() => Send(null, new[] { armPrg, mbn }));
         }
 
         public void QPHONEMS_UploadEmmcUserParitionImageWithCDT(string armPrg, string rawProgram, string patch, string image, byte useTrustedMode, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
-            errorCode = Status(() => Send(null, armPrg, rawProgram, patch, image));
+            errorCode = Status(() => Send(null, new[] { armPrg, rawProgram, patch, image }));
         }
 
         public void QPHONEMS_DownloadUserPartitions(string armPrg, string partitionTable, string name1, string file1, string name2, string file2, string name3, string file3, string name4, string file4,
@@ -594,7 +594,7 @@ namespace QC.QMSLPhone
 
         public void UploadHexFile(string dir, string hexFile, string spc, byte clearErrorLog, byte overrideModelCheck, byte skipReset, byte useCustomArmProg, byte uploadArmProg, byte doAutoRestoreBackup, string autoRestoreBackupName)
         {
-            Send(dir, hexFile);
+            Send(dir, new[] { hexFile });
         }
 
         public void DownloadCEFSFile(string localFile)
@@ -603,9 +603,9 @@ namespace QC.QMSLPhone
             File.WriteAllBytes(localFile, ReadSectors(0, 0, SectorCount, 512));
         }
 
-        public void UploadCEFSFile(string cefsModemFile, string partitionFile) { Send(null, cefsModemFile, partitionFile); }
-        public void StartFactoryImageDownload(string file, byte useCustomArmProg, uint armPrgId) { Send(null, file); }
-        public void QPHONEMS_SaharaArmPrgDownload(string file) { Send(null, file); connection = "firehose"; }
+        public void UploadCEFSFile(string cefsModemFile, string partitionFile) { Send(null, new[] { cefsModemFile, partitionFile }); }
+        public void StartFactoryImageDownload(string file, byte useCustomArmProg, uint armPrgId) { Send(null, new[] { file }); }
+        public void QPHONEMS_SaharaArmPrgDownload(string file) { Send(null, new[] { file }); connection = "firehose"; }
 
         public void QPHONEMS_MassStorageSetParameters(int validationMethod, string skipFiles) { Call(); }
 
