@@ -1,8 +1,9 @@
 // Stand-in for the phone library (QC.QMSLPhone): one simulated phone per station slot, on the COM
 // port that QMSL_PHONE_PORT names (default 5). Its NV items and connection live in memory; its file
 // system, storage (one file per physical partition, storage_<n>.bin) and QCN files live in the
-// folder QMSL_PHONE_DIR (default <temp>/qmsl_phone). Download calls check their files and move
-// their bytes; failures throw with the text that GetLastSoftwareDownloadErrorInfo returns.
+// folder QMSL_PHONE_DIR (default <temp>/qmsl_phone). Download calls check their files (and the build
+// validation digests set since the last connect) and move their bytes; failures throw with the text
+// that GetLastSoftwareDownloadErrorInfo returns.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -131,6 +132,7 @@ namespace QC.QMSLPhone
             if (port != phonePort && port != uint.MaxValue)
                 throw Fail(this, "No phone found on COM" + port);
             connection = kind;
+            digests.Clear();
         }
 
         public void connectToServerAutoDetect(uint port, uint timeout) { Connect(port, "diag"); }
@@ -440,6 +442,9 @@ namespace QC.QMSLPhone
                 if (name.Length == 0)
                     continue;
                 byte[] data = Read(find(name));
+                string expected;
+                if (digests.TryGetValue(name, out expected) && !expected.Equals(Sha256(data), StringComparison.OrdinalIgnoreCase))
+                    throw Fail(this, "Digest of " + name + " does not match the build validation digest");
                 if (long.TryParse(entry.GetAttribute("start_sector"), out long start))
                     WriteSectors(uint.Parse(entry.GetAttribute("physical_partition_number")), start, uint.Parse(entry.GetAttribute("SECTOR_SIZE_IN_BYTES")), data);
                 bytes += data.Length;
@@ -499,11 +504,16 @@ namespace QC.QMSLPhone
             Downloaded(search.FirstOrDefault(), watch, bytes, ref sizeMB, ref throughput);
         }
 
+        private static string Sha256(byte[] data)
+        {
+            using (SHA256 sha = SHA256.Create())
+                return BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "").ToLowerInvariant();
+        }
+
         public void QPHONEMS_HashFileSHA256(string file, int blockSize, int offset, int length, out string sha256)
         {
             Call();
-            using (SHA256 sha = SHA256.Create())
-                sha256 = BitConverter.ToString(sha.ComputeHash(Read(file))).Replace("-", "").ToLowerInvariant();
+            sha256 = Sha256(Read(file));
         }
 
         public void QPHONEMS_FireHoseSetBuildValidationDigest(SWDL_UserPartitionHashList list)

@@ -86,7 +86,10 @@ namespace SwDownload.Tests
         [Fact]
         public void DigestXmlHoldsEachImageHashAndIsReadBack()
         {
-            Run(0, "SwDownloadTest.QPHONEMS_FireHoseCreateDigestXmlForFlatBuild rawprogram0.xml", "SwDownloadTest.QPHONEMS_FireHoseSetDigestFromXml rawprogram0.digest");
+            Run(0, "SwDownloadTest.QPHONEMS_FireHoseCreateDigestXmlForFlatBuild rawprogram0.xml", "SwDownloadTest.QPHONEMS_FireHoseSetDigestFromXml rawprogram0.digest",
+                "SwDownloadTest.QPHONEMS_UploadEmmcImage_FireHose rawprogram0.xml patch0.xml");
+            File.WriteAllText(Path.Combine(build, "boot.img"), "changed");
+            Assert.Contains("Digest of boot.img does not match", Run(1, "SwDownloadTest.QPHONEMS_FireHoseSetDigestFromXml rawprogram0.digest", "SwDownloadTest.QPHONEMS_UploadEmmcImage_FireHose rawprogram0.xml patch0.xml"));
             string hash = string.Concat(SHA256.Create().ComputeHash(boot).Select(b => b.ToString("x2")));
             Assert.Equal("<data>\n  <getsha256digest filename=\"boot.img\" digest=\"" + hash + "\" />\n</data>",
                 File.ReadAllText(Path.Combine(build, "rawprogram0.digest")).Replace("\r", ""));
