@@ -776,6 +776,7 @@ namespace SwDownload
                    runCommand = strFastBootExe + " " + actionParam + " " + SApImageFileName;
 
                    UpdateDebugWindow("Executing the command " + runCommand);
+                   fastbootOutput = "";
                    string output = ExecuteCommand_Asynch(runCommand, timeoutInMilliSecs_CmdProcessExit, timeoutInMilliSecs_CmdResponse);
 
                    // A mismatch stops the loop. Images flashed before stay flashed, and no totals

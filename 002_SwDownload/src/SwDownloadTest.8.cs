@@ -560,8 +560,8 @@ namespace SwDownload
             return stderr_txt;
         }
         /// <summary>
-        /// Parses the text after "finished. total time:" up to the first 's'. "finished. total
-        /// time: 12.345s" gives 12.345 seconds, so the input must contain that marker. The file
+        /// Parses the text after "finished. total time:", found ignoring case, up to the first 's'.
+        /// "Finished. Total time: 12.345s" gives 12.345 seconds, so the input must contain that marker. The file
         /// size is turned from bytes into MB by dividing by 1024 twice; 5242880 bytes gives 5.0.
         /// </summary>
         private void FastBootThroughput(string input, string file, out double sizeMB, out double timeInSecs)
@@ -579,8 +579,8 @@ namespace SwDownload
                                 
                 string totalTimeEntry = "finished. total time:";
 
-                totalTimeTaken = input.Substring(input.IndexOf(totalTimeEntry) + totalTimeEntry.Length,
-                                                 input.Length - input.IndexOf(totalTimeEntry) - totalTimeEntry.Length);
+                totalTimeTaken = input.Substring(input.IndexOf(totalTimeEntry, StringComparison.OrdinalIgnoreCase) + totalTimeEntry.Length,
+                                                 input.Length - input.IndexOf(totalTimeEntry, StringComparison.OrdinalIgnoreCase) - totalTimeEntry.Length);
 
                 if (totalTimeTaken.Contains("s"))
                 {

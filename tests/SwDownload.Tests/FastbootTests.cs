@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SwDownload.Tests
@@ -61,8 +62,16 @@ namespace SwDownload.Tests
         [Fact]
         public void ApImagesAreFlashedToThePartitionsTheirNamesGive()
         {
-            Run(1, "SwDownloadTest.UploadAPImageUsingFastBoot " + token + " /usr/bin " + images + " boot.img 20");
+            string output = Run(0, "SwDownloadTest.UploadAPImageUsingFastBoot " + token + " /usr/bin " + images + " boot.img,splash.img 20",
+                "SwDownloadTest.UploadAPImageUsingFastBoot_Asynch " + token + " /usr/bin " + images + " splash.img,boot.img 20 20");
             Assert.Equal(splash.Reverse(), File.ReadAllBytes(Path.Combine(deviceFolder, "boot.img")));
+            Assert.Equal(splash, File.ReadAllBytes(Path.Combine(deviceFolder, "splash.img")));
+            double[] times = Regex.Matches(output, @"^(?:\[Debug\] )?Finished\. Total time: ([\d.]+)s", RegexOptions.Multiline).Cast<Match>().Select(m => double.Parse(m.Groups[1].Value)).ToArray();
+            double[] totals = Regex.Matches(output, @"out TotalTimeInSecs = (\S+)").Cast<Match>().Select(m => double.Parse(m.Groups[1].Value)).ToArray();
+            Assert.Equal(4, times.Length);
+            Assert.Equal(times[0] + times[1], totals[0], 9);
+            Assert.Equal(times[2] + times[3], totals[1], 9);
+            Assert.Equal(2, Regex.Matches(output, "out TotalFileSizeMB = " + 6000 / 1048576.0).Count);
             Assert.Contains("Failed to locate the file", Run(1, "SwDownloadTest.UploadAPImageUsingFastBoot_Asynch " + token + " /usr/bin " + images + " recovery.img 20 20"));
         }
     }
