@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 
 namespace SwDownload
 {
@@ -31,7 +32,7 @@ namespace SwDownload
         /// <summary>Sends the programmer; throws with the program's last line when it fails.</summary>
         public void QSaharaServerDownloadArmPrg(string programmer)
         {
-            ProcessStartInfo start = new ProcessStartInfo(appName, "-p " + port + " -s 13:\"" + programmer + "\"")
+            ProcessStartInfo start = new ProcessStartInfo(Path.GetFullPath(appName), "-p " + port + " -s 13:\"" + programmer + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

@@ -2,7 +2,8 @@
 // simulated: one file per physical partition (lun<n>.bin) in the folder FH_LOADER_DEVICE_DIR
 // (default <temp>/fh_loader_device), FH_LOADER_SECTORS sectors each (default 65536) of 4096 bytes
 // where the memory name is UFS, else 512. It takes the options that FHLoaderCommandGenerater emits,
-// prints what it does, and on a missing file or bad XML prints the reason and exits 1.
+// prints what it does, and on a missing file or bad XML prints the reason and exits 1. A dry run
+// (--createdigests) writes nothing and leaves the digests of the images in digest_table.txt.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,8 @@ namespace FhLoaderStandIn
         private static uint sectorSize;
         private static long sectors;
         private static List<string> metaBuildFiles = new List<string>();
+        /// <summary>Where a dry run leaves the digests of the images it would program, in the working folder.</summary>
+        private const string DigestTable = "digest_table.txt";
 
         public static int Main(string[] args)
         {
@@ -66,7 +69,7 @@ namespace FhLoaderStandIn
                 Console.WriteLine("INFO: Flattened " + Option("contentsxml") + " into " + Option("flattenbuildto"));
             }
             else if (Has("contentsxml"))
-                DownloadMetaBuild();
+                DownloadMetaBuild(digests);
             foreach (string xml in Option("sendxml").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 SendXml(Find(xml, null), read, simulate, digests);
             if (Has("sendimage"))
@@ -83,6 +86,11 @@ namespace FhLoaderStandIn
                 File.WriteAllLines(Option("digestsperfilename"), digests);
             if (Has("digestsperfilename") && read)
                 Check(digests);
+            if (Has("createdigests"))
+            {
+                File.WriteAllLines(DigestTable, digests);
+                Console.WriteLine("INFO: Dry run: wrote nothing, digests of " + digests.Count + " images in " + Path.GetFullPath(DigestTable));
+            }
             foreach (string action in new[] { "setactivepartition", "reset", "nop" }.Where(Has))
             {
                 File.AppendAllText(Path.Combine(device, "commands.log"), action + " " + Option(action) + Environment.NewLine);
@@ -118,17 +126,19 @@ namespace FhLoaderStandIn
             return Path.Combine(device, "lun" + lun + ".bin");
         }
 
-        private static void Write(uint lun, long start, byte[] data)
+        /// <summary>Writes the data unless --skipwrite or a dry run (--createdigests) is on; returns whether it wrote.</summary>
+        private static bool Write(uint lun, long start, byte[] data)
         {
             if (start < 0 || start * sectorSize + data.Length > sectors * sectorSize)
                 throw new IOException("Write past the end of physical partition " + lun);
-            if (Has("skipwrite"))
-                return;
+            if (Has("skipwrite") || Has("createdigests"))
+                return false;
             using (FileStream storage = new FileStream(Lun(lun), FileMode.OpenOrCreate))
             {
                 storage.Position = start * sectorSize;
                 storage.Write(data, 0, data.Length);
             }
+            return true;
         }
 
         private static byte[] Read(uint lun, long start, long count)
@@ -149,9 +159,11 @@ namespace FhLoaderStandIn
                 return BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "");
         }
 
+        /// <summary>A sector number, or NUM_DISK_SECTORS-n. for n sectors before the end of the physical partition.</summary>
         private static long Sector(string text)
         {
-            return long.Parse(text.TrimEnd('.'));
+            text = text.TrimEnd('.');
+            return text.StartsWith("NUM_DISK_SECTORS-") ? sectors - long.Parse(text.Substring(17)) : long.Parse(text);
         }
 
         /// <summary>Programs (or reads back, or only hashes) the program entries of a rawprogram XML, applies numeric patches, and sends other commands.</summary>
@@ -178,14 +190,14 @@ namespace FhLoaderStandIn
                         continue;
                     }
                     byte[] image = File.ReadAllBytes(Find(name, folder));
-                    if (simulate)
+                    if (simulate || Has("createdigests"))
                         digests.Add(name + " " + Sha256(image));
-                    else
+                    if (!simulate)
                     {
                         if (image.Length > count * sectorSize)
                             throw new IOException(name + " does not fit in " + count + " sectors");
-                        Write(lun, start, image);
-                        Console.WriteLine("INFO: Wrote " + name + " to " + lun + ":" + start);
+                        if (Write(lun, start, image))
+                            Console.WriteLine("INFO: Wrote " + name + " to " + lun + ":" + start);
                     }
                 }
                 else if (entry.Name == "patch" && name == "DISK" && !read && !simulate)
@@ -198,8 +210,8 @@ namespace FhLoaderStandIn
                     long start = Sector(entry.GetAttribute("start_sector"));
                     byte[] data = Read(lun, start, 1);
                     Array.Copy(BitConverter.GetBytes(value), 0, data, int.Parse(entry.GetAttribute("byte_offset")), int.Parse(entry.GetAttribute("size_in_bytes")));
-                    Write(lun, start, data);
-                    Console.WriteLine("INFO: Patched " + lun + ":" + start);
+                    if (Write(lun, start, data))
+                        Console.WriteLine("INFO: Patched " + lun + ":" + start);
                 }
                 else if (entry.Name != "program" && entry.Name != "patch")
                 {
@@ -222,13 +234,10 @@ namespace FhLoaderStandIn
                 return;
             }
             byte[] data = File.ReadAllBytes(Find(image, null));
-            if (simulate)
-            {
+            if (simulate || Has("createdigests"))
                 digests.Add(Path.GetFileName(image) + " " + Sha256(data));
-                return;
-            }
-            Write(lun, start, data);
-            Console.WriteLine("INFO: Wrote " + image + " to " + lun + ":" + start);
+            if (!simulate && Write(lun, start, data))
+                Console.WriteLine("INFO: Wrote " + image + " to " + lun + ":" + start);
         }
 
         /// <summary>Each digest read back must equal the one the --digestsperfilename file gives for that file.</summary>
@@ -251,14 +260,14 @@ namespace FhLoaderStandIn
         }
 
         /// <summary>Downloads the rawprogram and patch files that the contents.xml lists for the flavor.</summary>
-        private static void DownloadMetaBuild()
+        private static void DownloadMetaBuild(List<string> digests)
         {
             Dictionary<string, string> rawPrograms = new Dictionary<string, string>(), patches = new Dictionary<string, string>(), other = new Dictionary<string, string>();
             long buildId = 0;
             string storage = Option("memoryname").Length > 0 ? Option("memoryname") : "emmc";
             metaBuildFiles = MetaBuild().SearchFileForDownload(Option("flavor"), storage, ref rawPrograms, ref patches, ref other, ref other, ref other, ref other, ref buildId, true);
             foreach (string xml in rawPrograms.Keys.Concat(patches.Keys))
-                SendXml(xml, false, false, new List<string>());
+                SendXml(xml, false, false, digests);
         }
     }
 }

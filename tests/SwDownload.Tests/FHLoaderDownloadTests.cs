@@ -14,17 +14,19 @@ namespace SwDownload.Tests
         private readonly string build = Station.Folder();
         private readonly byte[] modem = Enumerable.Range(0, 20000).Select(i => (byte)(i % 251)).ToArray();
         private readonly string[] start;
+        /// <summary>The loaders' folder, by its path from the current folder, which is not theirs.</summary>
+        private static readonly string tools = Path.GetFileName(bin.TrimEnd('/'));
 
         public FHLoaderDownloadTests()
         {
-            Directory.SetCurrentDirectory(bin);
+            Directory.SetCurrentDirectory(Path.Combine(bin, ".."));
             Environment.SetEnvironmentVariable("FH_LOADER_DEVICE_DIR", Station.Folder());
             File.WriteAllBytes(Path.Combine(build, "modem.bin"), modem);
             File.WriteAllText(Path.Combine(build, "patch0.xml"), "<patches><patch SECTOR_SIZE_IN_BYTES=\"512\" byte_offset=\"4\" filename=\"DISK\" physical_partition_number=\"0\" size_in_bytes=\"2\" start_sector=\"500\" value=\"258\"/></patches>");
             File.WriteAllText(Path.Combine(build, "rawprogram0.xml"), "<data>"
                 + "<program SECTOR_SIZE_IN_BYTES=\"512\" filename=\"modem.bin\" label=\"modemst1\" num_partition_sectors=\"128\" physical_partition_number=\"0\" start_sector=\"40\" />"
                 + "<program SECTOR_SIZE_IN_BYTES=\"512\" filename=\"\" label=\"fsg\" num_partition_sectors=\"64\" physical_partition_number=\"0\" start_sector=\"296\" /></data>");
-            start = new[] { "gv BINARY_IMAGE_FOLDER_PATH " + build, "gv OUTPUT_DIR " + bin, "FHLoaderDownload.FHLoader_Initialize 7 " + Path.Combine(bin, "fh_loader.exe"),
+            start = new[] { "gv BINARY_IMAGE_FOLDER_PATH " + build, "gv OUTPUT_DIR " + bin, "FHLoaderDownload.FHLoader_Initialize 7 " + Path.Combine(tools, "fh_loader.exe"),
                 "FHLoaderDownload.FHLoader_Configuration No_Validation eMMC 8996 False 49152 False 100 False False False" };
         }
 
@@ -42,7 +44,7 @@ namespace SwDownload.Tests
         public void ProgrammerIsSentOnlyWhenItIsAnElfImage()
         {
             File.WriteAllBytes(Path.Combine(build, "prog.elf"), new byte[] { 0x7F, (byte)'E', (byte)'L', (byte)'F', 1 });
-            string step = "FHLoaderDownload.QSaharaServer_DownloadArmPrg 7 " + Path.Combine(bin, "QSaharaServer.exe") + " " + build + " ";
+            string step = "FHLoaderDownload.QSaharaServer_DownloadArmPrg 7 " + Path.Combine(tools, "QSaharaServer.exe") + " " + build + " ";
             Assert.Contains("PASS", Station.Run(0, step + "prog.elf"));
             Assert.Contains("modem.bin is not an ELF programmer image", Station.Run(1, step + "modem.bin"));
         }
@@ -138,6 +140,9 @@ namespace SwDownload.Tests
         [Fact]
         public void QcnRoundTripsWithItsSizeAndDigestRecord()
         {
+            // C:\TEMP is a folder under the current one here, which the station and the loader must then share.
+            Directory.SetCurrentDirectory(bin);
+            start[2] = "FHLoaderDownload.FHLoader_Initialize 7 " + Path.Combine(bin, "fh_loader.exe");
             Directory.CreateDirectory(Path.Combine(bin, "C:", "TEMP"));
             Directory.CreateDirectory(Path.Combine(bin, "c:", "Temp"));
             byte[] qcn = Enumerable.Range(0, 1024).Select(i => (byte)(i * 3)).ToArray();
