@@ -257,7 +257,7 @@ namespace SwDownload
                 return null;
 
             //Parse through USB Entry
-            foreach (string vidpidKeyName in hKey.GetSubKeyNames())
+            foreach (string vidpidKeyName in hKey.GetSubKeyNames().Select(n => n.ToUpper()))
             {
                 // Interface keys other than MI_00 are skipped, so only the first interface of a
                 // composite device or a plain device can match.
@@ -347,7 +347,7 @@ namespace SwDownload
                 return null;
 
             //Parse through USB Entry
-            foreach (string vidpidKeyName in hKey.GetSubKeyNames())
+            foreach (string vidpidKeyName in hKey.GetSubKeyNames().Select(n => n.ToUpper()))
             {
                 if (vidpidKeyName.Contains("&MI_") && !vidpidKeyName.Contains(strMI))
                     continue;

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using PortDriveRegistry;
 using RALNOZA.QUATETRA;
@@ -21,7 +22,7 @@ namespace SwDownload.Tests
                 k.SetValue(name, value);
         }
 
-        /// <summary>A plain device on COM12 and a composite one whose diagnostics interface is COM13 and whose storage is drive E:.</summary>
+        /// <summary>A plain device on COM12 and a composite one whose interfaces are COM13 (diagnostics) and COM14 and whose storage is drive E:.</summary>
         public EMMCDownloadTests()
         {
             Record(USB + @"VID_05C6&PID_9008\5&1a2b3c4d&0&3\Device Parameters", "PortName", "COM12");
@@ -31,6 +32,7 @@ namespace SwDownload.Tests
             Record(USB + @"VID_05C6&PID_9091\5&1a2b3c4d&0&4", "LocationInformation", "Port_#0004.Hub_#0001");
             Record(USB + @"VID_05C6&PID_9091&MI_00\6&3c4d5e6f&0&0000\Device Parameters", "PortName", "COM13");
             Record(USB + @"VID_05C6&PID_9091&MI_00\6&3c4d5e6f&0&0000", "FriendlyName", "Qualcomm HS-USB Diagnostics 9091 (COM13)");
+            Record(USB + @"VID_05C6&PID_9091&MI_02\6&3c4d5e6f&0&0002\Device Parameters", "PortName", "COM14");
             Record(USB + @"VID_05C6&PID_9091&MI_14\6&3c4d5e6f&0&0014", "ParentIDPrefix", "7&1f2e3d&0");
             Record(@"SYSTEM\CurrentControlSet\Enum\USBSTOR\Disk&Ven_Qualcomm&Prod_MMC_Storage\7&1f2e3d&0&000000", "FriendlyName", "Qualcomm MMC Storage");
             string disk = @"\??\USBSTOR#Disk&Ven_Qualcomm&Prod_MMC_Storage#7&1f2e3d&0&000000#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}";
@@ -44,6 +46,11 @@ namespace SwDownload.Tests
             string output = Station.Run(1, "EMMCDownload.Util_GetPhysicalPortInformation 12", "EMMCDownload.Util_GetPhysicalPortInformation 99");
             Assert.Contains("PASS EMMCDownload.Util_GetPhysicalPortInformation\nout physicalPortAddress = 1A2B3C4D\nout physicalPortNumber = 3", output);
             Assert.Contains("Unable to find physical port mapping: Unable to locate physical address in registry.", output);
+            // The composite device's interfaces give the address of their parent; COM14 is not its first interface.
+            Assert.Contains("out physicalPortAddress = 1A2B3C4D\nout physicalPortNumber = 4", Station.Run(0, "EMMCDownload.Util_GetPhysicalPortInformation 13"));
+            Assert.Contains("FAIL EMMCDownload.Util_GetPhysicalPortInformation\nout physicalPortAddress = \n", Station.Run(1, "EMMCDownload.Util_GetPhysicalPortInformation 14"));
+            output = Station.Run(0, "EMMCDownload.Util_GetPhysicalPortInformation_MI 14 &MI_02", "EMMCDownload.Util_GetPhysicalPortInformation_MI 13 &MI_00");
+            Assert.Equal(2, Regex.Matches(output, "out physicalPortAddress = 1A2B3C4D\nout physicalPortNumber = 4").Count);
         }
 
         [Fact]
@@ -83,6 +90,8 @@ namespace SwDownload.Tests
             string parent = map.ParentIDPrefix(map.GetComportKey());
             Assert.Equal("7&1f2e3d&0", map.DriveParentIDPrefix(parent));
             Assert.Equal("E:", map.GetDriveLetter(map.DriveParentIDPrefix(parent)));
+            Assert.Equal("E:", map.GetDriveLetter(parent));
+            Assert.Equal(@"\\?\Volume{0a1b2c3d-0000-0000-0000-000000000001}\", map.GetDriveGUIDPath(parent));
             Assert.Equal(@"\\?\Volume{0a1b2c3d-0000-0000-0000-000000000001}\", map.GetDriveGUIDPath(map.DriveParentIDPrefix_UseUSBSTOREnum(parent)));
             Assert.Equal(new[] { "7&1f2e3d&0" }, map.DriveParentIDPrefix_List(parent, out string[] keys));
             Assert.False(map.GetDriveLetterEx(map.DriveParentIDPrefix("6&ffff&0"), out string none));

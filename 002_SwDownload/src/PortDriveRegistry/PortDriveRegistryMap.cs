@@ -135,9 +135,20 @@ namespace PortDriveRegistry
                     }
         }
 
+        /// <summary>
+        /// The mounted names for a prefix. A composite device's parent prefix is in no disk's
+        /// device path, so a prefix that matches none is followed on to its storage interface's
+        /// prefix and looked up again.
+        /// </summary>
+        private List<string> MountedOrStorage(string prefix)
+        {
+            List<string> names = Mounted(prefix).ToList();
+            return names.Count > 0 || prefix.Length == 0 ? names : Mounted(DriveParentIDPrefix(prefix)).ToList();
+        }
+
         public bool GetDriveLetterEx(string prefix, out string driveLetter)
         {
-            driveLetter = Mounted(prefix).Where(n => n.StartsWith(@"\DosDevices\")).Select(n => n.Substring(12)).FirstOrDefault() ?? "";
+            driveLetter = MountedOrStorage(prefix).Where(n => n.StartsWith(@"\DosDevices\")).Select(n => n.Substring(12)).FirstOrDefault() ?? "";
             Log(prefix + " drive letter " + driveLetter);
             return driveLetter.Length > 0;
         }
@@ -151,7 +162,7 @@ namespace PortDriveRegistry
 
         public string GetDriveGUIDPath(string prefix)
         {
-            string volume = Mounted(prefix).FirstOrDefault(n => n.StartsWith(@"\??\Volume{"));
+            string volume = MountedOrStorage(prefix).FirstOrDefault(n => n.StartsWith(@"\??\Volume{"));
             Log(prefix + " volume " + volume);
             return volume == null ? "" : @"\\?\" + volume.Substring(4) + @"\";
         }
