@@ -1,9 +1,11 @@
 // Stand-in for the phone library (QC.QMSLPhone): one simulated phone per station slot, on the COM
 // port that QMSL_PHONE_PORT names (default 5). Its NV items and connection live in memory; its file
 // system, storage (one file per physical partition, storage_<n>.bin) and QCN files live in the
-// folder QMSL_PHONE_DIR (default <temp>/qmsl_phone). Download calls check their files (and the build
-// validation digests set since the last connect) and move their bytes; failures throw with the text
-// that GetLastSoftwareDownloadErrorInfo returns.
+// folder QMSL_PHONE_DIR (default <temp>/qmsl_phone). The ports that QMSL_PHONE_EMPTY_PORTS lists
+// (comma-separated numbers) are there with no phone on them. Download calls check their files (and
+// the build validation digests set since the last connect) and move their bytes; failures throw with
+// the text that GetLastSoftwareDownloadErrorInfo returns and give error code 1 for a missing file,
+// else 26. A dry run (since the last connect) writes the images' digests instead of the storage.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -45,6 +47,10 @@ namespace QC.QMSLPhone
         private readonly Dictionary<string, string> digests = new Dictionary<string, string>();
         private string connection;
         private string lastError = "";
+        private uint errorCode;
+        private string lastCall = "";
+        private string[] skipFiles = new string[0];
+        private string[] dryRunTables;
         private bool swdlCallbacks, nvCallbacks;
         private StreamWriter log;
         private event PhoneEventHandler OnNvEvent, OnSwDownloadEvent;
@@ -69,12 +75,14 @@ namespace QC.QMSLPhone
         private void Call([CallerMemberName] string name = "")
         {
             lastError = "";
+            lastCall = name;
             log?.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + name);
         }
 
-        private static Exception Fail(Phone phone, string message)
+        private static Exception Fail(Phone phone, string message, uint code = 26)
         {
             phone.lastError = message;
+            phone.errorCode = code;
             return new InvalidOperationException(message);
         }
 
@@ -88,7 +96,7 @@ namespace QC.QMSLPhone
         private uint Status(Action action)
         {
             try { action(); return 0; }
-            catch (InvalidOperationException) { return 1; }
+            catch (InvalidOperationException) { return errorCode; }
         }
 
         public void RegisterOnNvEvent(PhoneEventHandler handler, bool register)
@@ -133,9 +141,20 @@ namespace QC.QMSLPhone
                 throw Fail(this, "No phone found on COM" + port);
             connection = kind;
             digests.Clear();
+            dryRunTables = null;
         }
 
-        public void connectToServerAutoDetect(uint port, uint timeout) { Connect(port, "diag"); }
+        /// <summary>A port that QMSL_PHONE_EMPTY_PORTS lists opens with no phone connected.</summary>
+        public void connectToServerAutoDetect(uint port, uint timeout)
+        {
+            if (Setting("QMSL_PHONE_EMPTY_PORTS", "").Split(',').Contains(port.ToString()))
+            {
+                Call();
+                connection = null;
+            }
+            else
+                Connect(port, "diag");
+        }
 
         public void ConnectToServer_Sahara(uint port, ref ulong version, int mode, ulong timeout)
         {
@@ -340,6 +359,28 @@ namespace QC.QMSLPhone
             }
         }
 
+        /// <summary>A start sector: a number, or NUM_DISK_SECTORS-n. for n sectors before the end of the storage.</summary>
+        private long Sector(string text)
+        {
+            string number = text.TrimEnd('.');
+            bool fromEnd = number.StartsWith("NUM_DISK_SECTORS-");
+            if (!long.TryParse(fromEnd ? number.Substring(17) : number, out long sector))
+                throw Fail(this, "Bad start sector " + text);
+            return fromEnd ? SectorCount - sector : sector;
+        }
+
+        /// <summary>Programs an image, or in a dry run of a Firehose download adds its SHA-256 to the table to sign and writes the chained table.</summary>
+        private void Store(string name, uint partition, long start, uint sectorSize, byte[] data)
+        {
+            if (dryRunTables == null || !lastCall.Contains("_FireHose"))
+            {
+                WriteSectors(partition, start, sectorSize, data);
+                return;
+            }
+            File.AppendAllText(dryRunTables[0], Path.GetFileName(name) + " " + Sha256(data) + Environment.NewLine);
+            File.WriteAllText(dryRunTables[1], Sha256(File.ReadAllBytes(dryRunTables[0])) + Environment.NewLine);
+        }
+
         private byte[] ReadSectors(uint partition, long start, long count, uint sectorSize)
         {
             byte[] data = new byte[count * sectorSize];
@@ -363,14 +404,14 @@ namespace QC.QMSLPhone
             Stopwatch watch = Stopwatch.StartNew();
             Connected();
             byte[] data = Read(file).Take((int)(numSectors * sectorSize)).ToArray();
-            WriteSectors(physPartition, long.Parse(startSector), sectorSize, data);
+            Store(file, physPartition, Sector(startSector), sectorSize, data);
             Downloaded(file, watch, data.Length, ref sizeMB, ref throughput);
         }
 
         public void QPHONEMS_ReadEmmcDataBlock_FireHose(uint physPartition, string startSector, uint numSectors, uint sectorSize, string file, ref float percentComplete, ref float secondsRemaining)
         {
             Connected();
-            File.WriteAllBytes(file, ReadSectors(physPartition, long.Parse(startSector), numSectors, sectorSize));
+            File.WriteAllBytes(file, ReadSectors(physPartition, Sector(startSector), numSectors, sectorSize));
             percentComplete = 100;
             secondsRemaining = 0;
         }
@@ -394,14 +435,14 @@ namespace QC.QMSLPhone
         private byte[] Read(string file)
         {
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
-                throw Fail(this, "File not found: " + file);
+                throw Fail(this, "File not found: " + file, 1);
             return File.ReadAllBytes(file);
         }
 
         private void Downloaded(string file, Stopwatch watch, long bytes, ref float sizeMB, ref float throughput)
         {
-            if (swdlCallbacks)
-                OnSwDownloadEvent?.Invoke(this, "Downloaded " + file + " in " + watch.ElapsedMilliseconds + "ms");
+            if (swdlCallbacks || lastCall.StartsWith("QPHONEMS_"))
+                OnSwDownloadEvent?.Invoke(this, "Downloaded " + file + " in " + Math.Max(1, watch.ElapsedMilliseconds) + "ms");
             sizeMB = bytes / 1048576f;
             throughput = sizeMB / (float)Math.Max(watch.Elapsed.TotalSeconds, 0.001);
         }
@@ -431,22 +472,21 @@ namespace QC.QMSLPhone
             return xml.GetElementsByTagName("program").Cast<XmlElement>().ToList();
         }
 
-        /// <summary>Programs the images that a rawprogram XML names, then checks its patch file.</summary>
-        private long Program(string rawProgram, string patch, Func<string, string> find)
+        /// <summary>Programs the images that a rawprogram XML names, but those in skip, then checks its patch file.</summary>
+        private long Program(string rawProgram, string patch, Func<string, string> find, string[] skip = null)
         {
             Stopwatch watch = Stopwatch.StartNew();
             long bytes = 0;
             foreach (XmlElement entry in Entries(rawProgram))
             {
                 string name = entry.GetAttribute("filename");
-                if (name.Length == 0)
+                if (name.Length == 0 || (skip != null && skip.Contains(name)))
                     continue;
                 byte[] data = Read(find(name));
                 string expected;
                 if (digests.TryGetValue(name, out expected) && !expected.Equals(Sha256(data), StringComparison.OrdinalIgnoreCase))
                     throw Fail(this, "Digest of " + name + " does not match the build validation digest");
-                if (long.TryParse(entry.GetAttribute("start_sector"), out long start))
-                    WriteSectors(uint.Parse(entry.GetAttribute("physical_partition_number")), start, uint.Parse(entry.GetAttribute("SECTOR_SIZE_IN_BYTES")), data);
+                Store(name, uint.Parse(entry.GetAttribute("physical_partition_number")), Sector(entry.GetAttribute("start_sector")), uint.Parse(entry.GetAttribute("SECTOR_SIZE_IN_BYTES")), data);
                 bytes += data.Length;
                 float s = 0, t = 0;
                 Downloaded(find(name), watch, data.Length, ref s, ref t);
@@ -456,10 +496,10 @@ namespace QC.QMSLPhone
             return bytes;
         }
 
-        private void Program(string rawProgram, string patch, ref float sizeMB, ref float throughput)
+        private void Program(string rawProgram, string patch, ref float sizeMB, ref float throughput, [CallerMemberName] string caller = "")
         {
             Stopwatch watch = Stopwatch.StartNew();
-            Connected("Program");
+            Connected(caller);
             string dir = Path.GetDirectoryName(rawProgram);
             long bytes = Program(rawProgram, patch, n => Path.Combine(dir, n));
             Downloaded(rawProgram, watch, bytes, ref sizeMB, ref throughput);
@@ -539,17 +579,33 @@ namespace QC.QMSLPhone
         public void QPHONEMS_EnableReadDataValidation_FireHose(byte mode) { Call(); }
         public void QPHONEMS_EnableDataLogToFile_FireHose(bool enable) { Call(); }
         public void QPHONEMS_SetSendDataDelay_FireHose(int ms) { Call(); }
-        public void QPHONEMS_EnableVIP_FireHose(uint maxDigestTableSize, string digestTableToSign, string chainedDigestTable) { Call(); Read(digestTableToSign); Read(chainedDigestTable); }
-        public void QPHONEMS_EnableDryRun_FireHose(uint maxDigestTableSize, string digestTableToSign, string chainedDigestTable) { QPHONEMS_EnableVIP_FireHose(maxDigestTableSize, digestTableToSign, chainedDigestTable); }
+        /// <summary>The chained table is optional: an empty name is none.</summary>
+        public void QPHONEMS_EnableVIP_FireHose(uint maxDigestTableSize, string digestTableToSign, string chainedDigestTable)
+        {
+            Call();
+            Read(digestTableToSign);
+            if (chainedDigestTable.Length > 0)
+                Read(chainedDigestTable);
+        }
+
+        /// <summary>Starts a dry run that lasts until the next connect; the tables are made anew by the downloads in it.</summary>
+        public void QPHONEMS_EnableDryRun_FireHose(uint maxDigestTableSize, string digestTableToSign, string chainedDigestTable)
+        {
+            Call();
+            File.Delete(digestTableToSign);
+            File.Delete(chainedDigestTable);
+            dryRunTables = new[] { digestTableToSign, chainedDigestTable };
+        }
 
         public void QPHONEMS_ExecuteCommandXML_FireHose(string xml)
         {
             Connected();
-            try { new XmlDocument().LoadXml(xml); }
+            Read(xml);
+            try { new XmlDocument().Load(xml); }
             catch (XmlException e) { throw Fail(this, "Bad command XML: " + e.Message); }
         }
 
-        /// <summary>Writes the FFU's payload and a rawprogram0.xml that programs it at sector 0.</summary>
+        /// <summary>Writes the whole FFU file as one image and a rawprogram0.xml that programs it at sector 0.</summary>
         public void QPHONEMS_FFUToRawProgram(string ffuFile, string outputFolder)
         {
             Call();
@@ -582,7 +638,7 @@ namespace QC.QMSLPhone
 
         public void QPHONEMS_UploadEmmcUserParitionImage(string armPrg, string image, byte useTrustedMode, byte skipGoToDownload, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
-            errorCode = Status(() => Send(null, new[] { armPrg, image }));
+            errorCode = Status(() => { Send(null, new[] { armPrg, image }); WriteSectors(0, 0, 512, Read(image)); });
         }
 
         public void QPHONEMS_UploadNORImage(string armPrg, string mbn, byte skipGoToDownload, byte downloadReset, int sleepDlMs, int sleepGoMs, ref uint errorCode)
@@ -592,14 +648,23 @@ namespace QC.QMSLPhone
 
         public void QPHONEMS_UploadEmmcUserParitionImageWithCDT(string armPrg, string rawProgram, string patch, string image, byte useTrustedMode, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
-            errorCode = Status(() => Send(null, new[] { armPrg, rawProgram, patch, image }));
+            errorCode = Status(() =>
+            {
+                Send(null, new[] { armPrg, rawProgram, patch, image });
+                if (!string.IsNullOrEmpty(image))
+                    WriteSectors(0, 0, 512, Read(image));
+                Program(rawProgram, patch, n => Path.Combine(Path.GetDirectoryName(rawProgram), n));
+            });
         }
 
         public void QPHONEMS_DownloadUserPartitions(string armPrg, string partitionTable, string name1, string file1, string name2, string file2, string name3, string file3, string name4, string file4,
             string name5, string file5, string name6, string file6, string name7, string file7, string name8, string file8, string name9, string file9, string name10, string file10, int numberOfPartitionFiles)
         {
+            string[] names = { name1, name2, name3, name4, name5, name6, name7, name8, name9, name10 };
             string[] files = { file1, file2, file3, file4, file5, file6, file7, file8, file9, file10 };
             Send(null, new[] { armPrg, partitionTable }.Concat(files.Take(numberOfPartitionFiles)).ToArray());
+            for (int i = 0; i < numberOfPartitionFiles; i++)
+                File.Copy(files[i], Path.Combine(folder, names[i]), true);
         }
 
         public void UploadHexFile(string dir, string hexFile, string spc, byte clearErrorLog, byte overrideModelCheck, byte skipReset, byte useCustomArmProg, byte uploadArmProg, byte doAutoRestoreBackup, string autoRestoreBackupName)
@@ -607,21 +672,31 @@ namespace QC.QMSLPhone
             Send(dir, new[] { hexFile });
         }
 
+        private string CefsFile { get { return Path.Combine(folder, "cefs.bin"); } }
+
         public void DownloadCEFSFile(string localFile)
         {
             Connected();
-            File.WriteAllBytes(localFile, ReadSectors(0, 0, SectorCount, 512));
+            File.WriteAllBytes(localFile, Read(CefsFile));
         }
 
-        public void UploadCEFSFile(string cefsModemFile, string partitionFile) { Send(null, new[] { cefsModemFile, partitionFile }); }
+        public void UploadCEFSFile(string cefsModemFile, string partitionFile)
+        {
+            Send(null, new[] { cefsModemFile, partitionFile });
+            File.Copy(cefsModemFile, CefsFile, true);
+        }
         public void StartFactoryImageDownload(string file, byte useCustomArmProg, uint armPrgId) { Send(null, new[] { file }); }
         public void QPHONEMS_SaharaArmPrgDownload(string file) { Send(null, new[] { file }); connection = "firehose"; }
 
-        public void QPHONEMS_MassStorageSetParameters(int validationMethod, string skipFiles) { Call(); }
+        public void QPHONEMS_MassStorageSetParameters(int validationMethod, string skipFiles)
+        {
+            Call();
+            this.skipFiles = (skipFiles ?? "").Split(',').Select(f => f.Trim()).Where(f => f.Length > 0).ToArray();
+        }
 
         public void QPHONEMS_UploadEmmcImage(string rawProgram, string patch, string dir, string physicalDrive, bool enableValidation, ref uint status)
         {
-            status = Status(() => { Call("QPHONEMS_UploadEmmcImage"); Program(Path.Combine(dir, rawProgram), Path.Combine(dir, patch), n => Path.Combine(dir, n)); });
+            status = Status(() => { Call("QPHONEMS_UploadEmmcImage"); Program(Path.Combine(dir, rawProgram), Path.Combine(dir, patch), n => Path.Combine(dir, n), skipFiles); });
         }
 
         public void QPHONEMS_ReadEmmcImage(string rawProgram, string patch, string dir, string physicalDrive, string targetFolder, ref uint status)
@@ -631,9 +706,9 @@ namespace QC.QMSLPhone
                 Call("QPHONEMS_ReadEmmcImage");
                 Read(Path.Combine(dir, patch));
                 foreach (XmlElement entry in Entries(Path.Combine(dir, rawProgram)))
-                    if (entry.GetAttribute("filename").Length > 0 && long.TryParse(entry.GetAttribute("start_sector"), out long start))
+                    if (entry.GetAttribute("filename").Length > 0)
                         File.WriteAllBytes(Path.Combine(targetFolder, entry.GetAttribute("filename")), ReadSectors(uint.Parse(entry.GetAttribute("physical_partition_number")),
-                            start, long.Parse(entry.GetAttribute("num_partition_sectors")), uint.Parse(entry.GetAttribute("SECTOR_SIZE_IN_BYTES"))));
+                            Sector(entry.GetAttribute("start_sector")), long.Parse(entry.GetAttribute("num_partition_sectors")), uint.Parse(entry.GetAttribute("SECTOR_SIZE_IN_BYTES"))));
             });
         }
         #endregion

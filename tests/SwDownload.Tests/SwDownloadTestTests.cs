@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SwDownload.Tests
@@ -39,6 +40,33 @@ namespace SwDownload.Tests
         {
             Assert.Contains("out SwDownloadErrCode = 1106", Run(1, "SwDownloadTest.IdentifyDevicePort \"\""));
             Assert.Contains("out portInfo = 5", Run(0, "SwDownloadTest.IdentifyDevicePort \"5,\""));
+        }
+
+        [Fact]
+        public void IdentifyDevicePortSkipsAPortWithoutThePhone()
+        {
+            System.Environment.SetEnvironmentVariable("QMSL_PHONE_EMPTY_PORTS", "8");
+            try
+            {
+                string output = Run(0, "set SwDownloadTest.ComportTimeOut 0", "SwDownloadTest.IdentifyDevicePort \"8,5\"");
+                Assert.Contains("Phone is not connected to: 8", output);
+                Assert.Contains("out portInfo = 5", output);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("QMSL_PHONE_EMPTY_PORTS", null);
+            }
+        }
+
+        [Fact]
+        public void MultiImageThroughputComesFromTheFilesSent()
+        {
+            string output = Run(0, "set SwDownloadTest.SwDirectoryName " + build, "set SwDownloadTest.ARMPRGFileName prog_firehose.mbn", "set SwDownloadTest.Modem_FileName boot.img",
+                "set SwDownloadTest.CalculateThroughput Yes", "SwDownloadTest.QPHONEMS_UploadSB1MultiImage");
+            Assert.Contains("TotalNumOfFiles: 2", output);
+            Assert.Contains("TotalFilesSizeBytesKB: " + 5003 / 1024.0, output);
+            double seconds = double.Parse(Regex.Match(output, @"TotalTimeSpentInSecs: (\S+)").Groups[1].Value);
+            Assert.Equal(5003 / 1024.0 / seconds, double.Parse(Regex.Match(output, @"Throughput KB/Secs: ([\d.]+)").Groups[1].Value), 6);
         }
 
         [Fact]
