@@ -1182,9 +1182,9 @@ namespace SwDownload
             string dirLocation = "";
             GetGlobalVariable("BINARY_IMAGE_FOLDER_PATH", out dirLocation);
 
-            // Throws if the global variable is empty, and this check sits outside the try, so the
-            // exception reaches the caller instead of producing a false result.
-            if (dirLocation[dirLocation.Length - 1] != '\\')
+            // An empty global variable is left empty, so the directory check below fails and
+            // reports it.
+            if (dirLocation.Length > 0 && dirLocation[dirLocation.Length - 1] != '\\')
             {
                 dirLocation += '\\';
             }
@@ -1485,12 +1485,14 @@ namespace SwDownload
             sourcePath = AdjustPathsToWindows(sourcePath);
 
 
-            // Paths starting with "." are treated as relative to sourcePath with ".\" removed; any
-            // other path is used on its own. The slash conversion runs after the "." check, so
-            // "./a" keeps its "./" and is combined as ".\a".
+            // Paths starting with "." are treated as relative to sourcePath with a leading ".\"
+            // removed, so "..\a" keeps its parent reference; any other path is used on its own.
+            // The slash conversion runs after the "." check, so "./a" keeps its "./" and is
+            // combined as ".\a".
             if (path.StartsWith("."))
             {
-                path = path.Replace(@".\", "");
+                if (path.StartsWith(@".\"))
+                    path = path.Substring(2);
                 path = AdjustPathsToWindows(path);
 
 

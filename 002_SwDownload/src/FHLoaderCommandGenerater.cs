@@ -210,7 +210,7 @@ namespace SwDownload
             this.argFcnTable.Add(new ArgumentTableRow("SendImage", "", "false", "--lun", "PartitionNumber"));
             this.argFcnTable.Add(new ArgumentTableRow("NumberSectors", "", "false", "--num_sectors", "NumberSectors"));
             this.argFcnTable.Add(new ArgumentTableRow("ErasePartitionNumber", "", "false", "--erase", "ErasePartitionNumber"));
-            this.argCfgTable.Add(new ArgumentTableRow("GetStorageInfoPartitionNumber", "", "false", "--getstorageinfo", "GetStorageInfoPartitionNumber"));
+            this.argFcnTable.Add(new ArgumentTableRow("GetStorageInfoPartitionNumber", "", "false", "--getstorageinfo", "GetStorageInfoPartitionNumber"));
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace SwDownload
             this.MaxPayloadSizeToTargetInBytes = uiMaxPayloadSizeInBytes;
             if (strMemoryName.ToLower() != "emmc")
             {
-                this.DeviceType = "\"" + strMemoryName.ToLower() + "\"";
+                this.DeviceType = strMemoryName.ToLower();
             }
             else
             {

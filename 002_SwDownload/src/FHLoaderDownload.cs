@@ -1264,7 +1264,9 @@ namespace SwDownload
                 }
                 String line;
                 System.IO.StreamReader file_hash = new System.IO.StreamReader(DigestFile);
-                if ((line = file_hash.ReadLine()) != null)
+                line = file_hash.ReadLine();
+                file_hash.Close();
+                if (line != null)
                 {
                     // The hash is taken as the last space-separated token of the first line. Any
                     // leading fields, such as a file name, are skipped.
@@ -1352,7 +1354,7 @@ namespace SwDownload
         /// <summary>
         /// Output set by FHUtil_GetBackupQCNFilename.
         /// </summary>
-        [QTMParameter(ParameterIOType.Output, TestList = "FHUtil_GetQCNFilename", NumberOfElements = 1, Description = "Complete QCN file path backed up from mobile")]
+        [QTMParameter(ParameterIOType.Output, TestList = "FHUtil_GetBackupQCNFilename", NumberOfElements = 1, Description = "Complete QCN file path backed up from mobile")]
         public string QcnFilePath
         {
             get { return qcnFilePath; }
@@ -1405,9 +1407,11 @@ namespace SwDownload
                 {
                     String line = "", hash="", actual_img_digest = "";
                     System.IO.StreamReader readFile = new System.IO.StreamReader(Path.Combine(imageDir, LocalDigest));
+                    line = readFile.ReadLine();
+                    readFile.Close();
                     // If the local digest file is empty, hash stays empty. The step then passes
                     // only when the target file has no more than 14 bytes.
-                    if ((line = readFile.ReadLine()) != null)
+                    if (line != null)
                     {
                         string[] substr = line.Split(' ');
                         hash = substr[substr.Length-1];
@@ -1540,9 +1544,10 @@ namespace SwDownload
                     program1.SetAttribute("SECTOR_SIZE_IN_BYTES", SECTOR_SIZE_IN_BYTES.ToString());
                     program1.SetAttribute("file_sector_offset", "0");
                     program1.SetAttribute("filename", fileNameOnly);
-                    // Integer division rounds down. Example: a 300,000-byte size gives 585 sectors
-                    // (585 × 512 = 299,520), and size_in_KB becomes 292.
-                    program1.SetAttribute("num_partition_sectors", (fileSize / (long)SECTOR_SIZE_IN_BYTES).ToString());
+                    // The sector count rounds up so that the last partial sector is read too. Example:
+                    // a 300,000-byte size gives 586 sectors (586 × 512 = 300,032), and size_in_KB
+                    // becomes 292.
+                    program1.SetAttribute("num_partition_sectors", ((fileSize + SECTOR_SIZE_IN_BYTES - 1) / (long)SECTOR_SIZE_IN_BYTES).ToString());
                     program1.SetAttribute("physical_partition_number", PartitionNumber.ToString());
                     program1.SetAttribute("size_in_KB", ((long)fileSize / 1024).ToString());
                     program1.SetAttribute("sparse", "false");
@@ -1608,9 +1613,10 @@ namespace SwDownload
             {
                 System.IO.StreamReader file = new System.IO.StreamReader(SNFile);
                 
-                string line;
+                string line = file.ReadLine();
+                file.Close();
 
-                if ((line = file.ReadLine()) != null)
+                if (line != null)
                 {
                     // Only a first line of exactly ten characters is accepted. Lines after it are
                     // ignored.

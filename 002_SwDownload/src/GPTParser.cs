@@ -149,7 +149,7 @@ namespace SwDownload
             byte[] sourceArray = new byte[size];
             try
             {
-                input = new FileStream(filename, FileMode.Open);
+                input = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 input.Seek(offset, SeekOrigin.Begin);
                 reader = new BinaryReader(input);
                 reader.Read(sourceArray, 0, size);
@@ -179,7 +179,7 @@ namespace SwDownload
             string str = "";
             try
             {
-                input = new FileStream(filename, FileMode.Open);
+                input = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 input.Seek(offset, SeekOrigin.Begin);
                 reader = new BinaryReader(input);
                 byte[] bytes = reader.ReadBytes(size);

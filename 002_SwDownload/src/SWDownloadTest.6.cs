@@ -324,13 +324,13 @@ namespace SwDownload
                 string sFileName = "";
                 uint iError_Code = 0;
 
-                iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000;                     // Convert Sec to Millisec
-                iSleepTimeToGOcommand = iSleepTimeToGOcommand * 1000;                           // Convert Sec to Millisec
+                int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000;                     // Convert Sec to Millisec
+                int sleepTimeToGOcommandInMs = iSleepTimeToGOcommand * 1000;                           // Convert Sec to Millisec
 
                 // Progress here is reported only through iError_Code. Zero means success; any
                 // other value is kept in QMSLErrorCode and the failing file name is fetched for
                 // the log.
-                phone.QPHONEMS_UploadEmmcUserParitionImage(sARMPRGFileName, sEmmcUserPartitionImage, (byte)bUseTrustedMode, (byte)bSkipGoToDownload, iSleepTimeToDOWNLOADmode, iSleepTimeToGOcommand, ref iError_Code);
+                phone.QPHONEMS_UploadEmmcUserParitionImage(sARMPRGFileName, sEmmcUserPartitionImage, (byte)bUseTrustedMode, (byte)bSkipGoToDownload, sleepTimeToDOWNLOADmodeInMs, sleepTimeToGOcommandInMs, ref iError_Code);
                 if (iError_Code == 0)
                 {
                     UpdateDebugWindow("----------------------eMMC User Partition Uploade Completed-----------------------------");
@@ -415,12 +415,12 @@ namespace SwDownload
                 string sFileName = "";
                 uint iError_Code = 0;
 
-                iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000;                     // Convert Sec to Millisec
-                iSleepTimeToGOcommand = iSleepTimeToGOcommand * 1000;                           // Convert Sec to Millisec
+                int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000;                     // Convert Sec to Millisec
+                int sleepTimeToGOcommandInMs = iSleepTimeToGOcommand * 1000;                           // Convert Sec to Millisec
 
                 // As in the eMMC upload, a nonzero iError_Code is a failure even though no
                 // exception is thrown.
-                phone.QPHONEMS_UploadNORImage(sARMPRGFileName, sMBNFileName, (byte)SkipGoToDownload, (byte)bDownloadReset, iSleepTimeToDOWNLOADmode, iSleepTimeToGOcommand, ref iError_Code);
+                phone.QPHONEMS_UploadNORImage(sARMPRGFileName, sMBNFileName, (byte)SkipGoToDownload, (byte)bDownloadReset, sleepTimeToDOWNLOADmodeInMs, sleepTimeToGOcommandInMs, ref iError_Code);
                 if (iError_Code == 0)
                 {
                     UpdateDebugWindow("----------------------NOR Image Upload Completed-----------------------------");
@@ -532,10 +532,10 @@ namespace SwDownload
                 string sFileName = "";
                 uint iError_Code = 0;
 
-                iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000;                     // Convert Sec to Millisec
-                iSleepTimeToGOcommand = iSleepTimeToGOcommand * 1000;                           // Convert Sec to Millisec
+                int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000;                     // Convert Sec to Millisec
+                int sleepTimeToGOcommandInMs = iSleepTimeToGOcommand * 1000;                           // Convert Sec to Millisec
 
-                phone.QPHONEMS_UploadEmmcUserParitionImageWithCDT(sARMPRGFileName, rawProgramFileName, patchFileName, eMMCPartitionImageFileName, (byte)bUseTrustedMode, iSleepTimeToDOWNLOADmode, iSleepTimeToGOcommand, ref iError_Code);
+                phone.QPHONEMS_UploadEmmcUserParitionImageWithCDT(sARMPRGFileName, rawProgramFileName, patchFileName, eMMCPartitionImageFileName, (byte)bUseTrustedMode, sleepTimeToDOWNLOADmodeInMs, sleepTimeToGOcommandInMs, ref iError_Code);
                 if (iError_Code == 0)
                 {
                     UpdateDebugWindow("----------------------eMMC User Partition with CDT Upload Completed-----------------------------");

@@ -24,6 +24,7 @@ namespace SwDownload
         public bool QPHONEMS_BreakDownFFUToRawProgram(string ffUFileName)
         {
             bool mutexAcquired = false;
+            bool rawprogramMutexAcquired = false;
             UpdateDebugWindow("------------------------QPHONEMS_BreakDownFFUToRawProgram------------------------\r\n");
             try
             {
@@ -52,6 +53,10 @@ namespace SwDownload
                 // mutex this call owns.
                 timestampfilemutex.WaitOne();
                 mutexAcquired = true;
+                // The breakdown rewrites the rawprogram file, so it also holds the mutex of the
+                // steps that append entries to that file.
+                rawprogram_mutex.WaitOne();
+                rawprogramMutexAcquired = true;
                 // On the first run the FFU is broken down, then ValidateImageTimeStamps finds no
                 // timestamp file and records the new files as the baseline.
                 if (!File.Exists(timestampFilePath))
@@ -92,6 +97,10 @@ namespace SwDownload
             }
             finally
             {
+                if (rawprogramMutexAcquired)
+                {
+                    rawprogram_mutex.ReleaseMutex();
+                }
                 if (mutexAcquired)
                 {
                     UpdateDebugWindow("Releasing the timestamp mutex\n");
@@ -323,7 +332,7 @@ namespace SwDownload
                 // division. Example: 3072 sectors of 512 bytes give 1572864 bytes, or 1536 KB. The
                 // double is formatted with the current culture and without a trailing ".0", so it
                 // prints "1536", not "1536.0" as in the fixed entries.
-                rawprogram_entry += ((float)((ulong)numPartitionSectors * sectorSizeInBytes) / 1024d).ToString();
+                rawprogram_entry += ((double)((ulong)numPartitionSectors * sectorSizeInBytes) / 1024d).ToString();
                 rawprogram_entry += "\" sparse=\"false";
                 rawprogram_entry += "\" start_sector=\"";
                 rawprogram_entry += startSector;

@@ -46,9 +46,9 @@ namespace SwDownload
                         UInt32 uiQMSL_error = 0;
 
                         // Converts seconds to milliseconds, e.g. 5 becomes 5000. The field itself
-                        // is overwritten.
-                        iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
-                        iSleepTimeToGOcommand = iSleepTimeToGOcommand * 1000; //sleep take time in milliseconds
+                        // keeps the seconds for the next run.
+                        int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
+                        int sleepTimeToGOcommandInMs = iSleepTimeToGOcommand * 1000; //sleep take time in milliseconds
 
                         //Set all the variables to NULL if empty
                         if (sARMPRGFileName != null && sARMPRGFileName.Length == 0)
@@ -134,8 +134,8 @@ namespace SwDownload
                             								(byte) bOverridePrtnTable,
                             								(byte) bUseTrustedMode,
                             								(byte) bSkipGoToDownload,
-                            								iSleepTimeToDOWNLOADmode,
-                            								iSleepTimeToGOcommand,
+                            								sleepTimeToDOWNLOADmodeInMs,
+                            								sleepTimeToGOcommandInMs,
                                                             ref uiQMSL_error);
 
                         // Any non-zero code is a failure. The detailed text is fetched only after
@@ -161,7 +161,8 @@ namespace SwDownload
                             // isn't left behind.
                             QMSLErrorCode = (int)uiQMSL_error;
 
-                            if (calculateThroughput == SelectOption.Yes)
+                            // The size and time checks keep the division away from zero, as in SB2.
+                            if (calculateThroughput == SelectOption.Yes && totalFilesSizeBytes > 0 && totalTimeSpentInMilliSecs > 0)
                             {
                                 const double kilobyte = 1024.0;
                                 const double millisecondsPerSec = 1000.0;
@@ -243,9 +244,9 @@ namespace SwDownload
 							string sErrorInfo = "";
 							UInt32 uiQMSL_error = 0;
 
-							// Converts seconds to milliseconds in place, as in the SB1 test.
-							iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
-							iSleepTimeToGOcommand = iSleepTimeToGOcommand * 1000; //sleep take time in milliseconds
+							// Converts seconds to milliseconds, as in the SB1 test.
+							int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
+							int sleepTimeToGOcommandInMs = iSleepTimeToGOcommand * 1000; //sleep take time in milliseconds
 
                         phone.QPHONEMS_UploadSB2MultiImage(swDirectoryName,
 															sARMPRGFileName,
@@ -269,8 +270,8 @@ namespace SwDownload
 															(byte) bOverridePrtnTable,
 															(byte) bUseTrustedMode,
 															(byte) bSkipGoToDownload,
-															iSleepTimeToDOWNLOADmode,
-															iSleepTimeToGOcommand,
+															sleepTimeToDOWNLOADmodeInMs,
+															sleepTimeToGOcommandInMs,
 															out uiQMSL_error);
 
                         if (uiQMSL_error != 0)
@@ -360,9 +361,9 @@ namespace SwDownload
 						UInt32 uiQMSL_error = 0;
 
 						// Converts seconds to milliseconds, e.g. 3 becomes 3000.
-						iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
+						int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
 
-                        phone.QPHONEMS_SwitchToDownloadMode ( iSleepTimeToDOWNLOADmode, out uiQMSL_error);
+                        phone.QPHONEMS_SwitchToDownloadMode ( sleepTimeToDOWNLOADmodeInMs, out uiQMSL_error);
 
                         if (uiQMSL_error != 0)
                         {
@@ -421,11 +422,11 @@ namespace SwDownload
 						string sErrorInfo = "";
 						UInt32 uiQMSL_error = 0;
 
-						iSleepTimeToDOWNLOADmode = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
+						int sleepTimeToDOWNLOADmodeInMs = iSleepTimeToDOWNLOADmode * 1000; //sleep take time in milliseconds
 
                         // withNopValidation is passed through unchanged. The sleep time is already
                         // in milliseconds.
-                        phone.QPHONEMS_SwitchToDownloadMode_OptionalValidation ( iSleepTimeToDOWNLOADmode, withNopValidation, out uiQMSL_error);
+                        phone.QPHONEMS_SwitchToDownloadMode_OptionalValidation ( sleepTimeToDOWNLOADmodeInMs, withNopValidation, out uiQMSL_error);
 
                         if (uiQMSL_error != 0)
                         {

@@ -798,17 +798,24 @@ namespace SwDownload
                     throw new Exception("Failed to find the directory: " + sDir);
                 }
 
-
-                sDir = System.IO.Path.GetDirectoryName(chainedDigestTable);
-                if (sDir.Length == 0)
+                // As in QPHONEMS_EnableVIP, an empty chained table name means none is used.
+                if (chainedDigestTable.Length == 0)
                 {
-
-                    chainedDigestTable = System.IO.Path.Combine(imageDir, chainedDigestTable);
-                    sDir = System.IO.Path.GetDirectoryName(digestTableToSign);
+                    UpdateDebugWindow("Chained Digest Table is not required");
                 }
-                if (System.IO.Directory.Exists(sDir) == false)
+                else
                 {
-                    throw new Exception("Failed to find the directory: " + sDir);
+                    sDir = System.IO.Path.GetDirectoryName(chainedDigestTable);
+                    if (sDir.Length == 0)
+                    {
+
+                        chainedDigestTable = System.IO.Path.Combine(imageDir, chainedDigestTable);
+                        sDir = System.IO.Path.GetDirectoryName(chainedDigestTable);
+                    }
+                    if (System.IO.Directory.Exists(sDir) == false)
+                    {
+                        throw new Exception("Failed to find the directory: " + sDir);
+                    }
                 }
 
                 phone.QPHONEMS_EnableDryRun_FireHose(maxDigestTableSize, digestTableToSign, chainedDigestTable);

@@ -491,11 +491,10 @@ namespace SwDownload
             try
             {
                
-                // The log is read right after being cleared and before the request. On success
-                // sCallBackInfo therefore holds only what was logged before the request; on
-                // failure it is read again and overwritten.
-                RecordCallBacks(out sCallBackInfo);
+                // The log is read after the request, so on success sCallBackInfo holds what the
+                // request logged; on failure it is read in the catch below.
                 phone.QPHONEMS_DLoadVersionReq(2000);
+                RecordCallBacks(out sCallBackInfo);
                 UpdateDebugWindow("The device has retrieved the version successfully ");
 
                 

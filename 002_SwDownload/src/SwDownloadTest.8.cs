@@ -2,6 +2,7 @@ using System;
 
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 
 using System.Diagnostics;
@@ -182,9 +183,10 @@ namespace SwDownload
                 using (Process process = System.Diagnostics.Process.Start(startInfo))
                 {
                     StreamReader reader = process.StandardOutput;
-                    // ReadToEnd returns only when the child closes its output, so the timed wait
-                    // below starts only after that.
-                    result = reader.ReadToEnd();
+                    // Both outputs are read in the background, so a child that does not close its
+                    // output, or fills the standard error pipe, still meets the timed wait below.
+                    Task<string> output = reader.ReadToEndAsync();
+                    process.StandardError.ReadToEndAsync();
 
                     // WaitForExit with a timeout returns when the child exits or the time runs
                     // out, and HasExited tells the two apart. Both timeout branches throw into the
@@ -195,7 +197,8 @@ namespace SwDownload
 	            {                   
                         if (process.Responding)
                         {
-	                        process.CloseMainWindow();
+	                        // A process with no window cannot be closed, so it is killed.
+	                        if (!process.CloseMainWindow()) process.Kill();
                             throw new System.Exception("Timedout! closing the process");
                         }
                         else
@@ -206,6 +209,7 @@ namespace SwDownload
                     }
 		            else
 		            {			
+                        result = output.Result;
                         /* re-acquire the result if we output to a file */
                         if (!outputConsole)
                         {
@@ -213,6 +217,7 @@ namespace SwDownload
                             // output.
                             StreamReader resultFileReader = new System.IO.StreamReader(outputDest);
                             result = resultFileReader.ReadToEnd();
+                            resultFileReader.Close();
                         }
 
                         // IsMatch succeeds if the pattern matches anywhere in the result unless
@@ -482,9 +487,10 @@ namespace SwDownload
                 process_StdinStreamWriter.WriteLine(command);
                 process_StdinStreamWriter.Close();
                 
-                // ReadToEnd returns only when cmd closes its output, so the timeout below counts
-                // from then, not from the start.
-                stdout_txt = process_StdoutStreamReader.ReadToEnd();
+                // Both outputs are read in the background, so the timeout below counts from the
+                // start, and standard error cannot fill up while nothing reads it.
+                Task<string> stdout = process_StdoutStreamReader.ReadToEndAsync();
+                process.StandardError.ReadToEndAsync();
 
                 process.WaitForExit(timeoutMilliSecForEveryCommand);
                 
@@ -493,7 +499,7 @@ namespace SwDownload
                     if (process.Responding)
                     {
 	                    process.ErrorDataReceived -= new DataReceivedEventHandler(process_ErrorDataReceived);
-			            process.CloseMainWindow();
+			            if (!process.CloseMainWindow()) process.Kill();
                         SwDownloadErrCode = 1155;
                         throw new System.Exception("Timedout! closing the process");
                     }
@@ -505,6 +511,7 @@ namespace SwDownload
                         throw new System.Exception("Timedout, and not responding; therefore, Kill the process");		                
 		            }
                 }
+                stdout_txt = stdout.Result;
             }
             
             UpdateDebugWindow(stdout_txt);
@@ -531,9 +538,10 @@ namespace SwDownload
                 process_StdinStreamWriter.WriteLine(command);
                 process_StdinStreamWriter.Close();
                 
-                // Only standard error is returned. ReadToEnd returns only when cmd closes the
-                // stream, so the timeout below counts from then.
-                stderr_txt = process_StderrStreamReader.ReadToEnd();
+                // Only standard error is returned. Both outputs are read in the background, so
+                // the timeout below counts from the start, and standard output cannot fill up.
+                Task<string> stderr = process_StderrStreamReader.ReadToEndAsync();
+                process.StandardOutput.ReadToEndAsync();
 
                 process.WaitForExit(timeoutMilliSecForEveryCommand);
                 
@@ -542,7 +550,7 @@ namespace SwDownload
                     if (process.Responding)
                     {
 	                    process.ErrorDataReceived -= new DataReceivedEventHandler(process_ErrorDataReceived);
-			            process.CloseMainWindow();
+			            if (!process.CloseMainWindow()) process.Kill();
                         SwDownloadErrCode = 1157;
                         throw new System.Exception("Timedout! closing the process");
                     }
@@ -554,6 +562,7 @@ namespace SwDownload
                         throw new System.Exception("Timedout, and not responding; therefore, Kill the process");		                
 		            }
                 }
+                stderr_txt = stderr.Result;
             }
             
             UpdateDebugWindow(stderr_txt);
@@ -861,10 +870,10 @@ namespace SwDownload
                 {
                     try
                     {
-                        // OpenOrCreate does not truncate. The status is written from the start of
-                        // the file, and any longer earlier text remains after it.
+                        // Create truncates an existing file, so the status replaces any earlier
+                        // text.
                         FileStream readerFileStream = new System.IO.FileStream(testRunProcessFileName,
-                                                                               FileMode.OpenOrCreate,
+                                                                               FileMode.Create,
                                                                                FileAccess.Write,
                                                                                FileShare.None);
                         StreamWriter w = new StreamWriter(readerFileStream);
@@ -903,8 +912,6 @@ namespace SwDownload
                     Directory.CreateDirectory(QMSLlog_fileName);
                 }
                 
-                QMSLlog_fileName += fileName;
-
                 UpdateDebugWindow("---------------------------EnableQMSLLogging--------------------------");
                 // The name must contain ".txt", and the suffix goes before its first occurrence.
                 // "log.txt" with "COM5" gives "log_COM5.txt". Time parts are not zero-padded, so
@@ -933,7 +940,9 @@ namespace SwDownload
                         fileName = fileName.Insert(fileName.IndexOf(".txt"), "_" + portConcatination + "_" + timeString);
                     }
                     
-                    phone.StartLogging(fileName);
+                    // The log goes into the log directory under the name with its suffix.
+                    QMSLlog_fileName += fileName;
+                    phone.StartLogging(QMSLlog_fileName);
                     return true;
                 }
                 UpdateDebugWindow("Failed to get the file name");
@@ -1021,9 +1030,11 @@ namespace SwDownload
             {
                 throw new Exception("Directory " + targetDirectory + " does not exist");
             }
-            FileStream configFileStream = new System.IO.FileStream(@"C:\SwDownloadConfig.xml", FileMode.Open, FileAccess.Read, FileShare.Read);
-            XmlSerializer serializer = new XmlSerializer(typeof(DeviceConfiguration));
-            DeviceConfiguration shared = (DeviceConfiguration)serializer.Deserialize(configFileStream);
+            using (FileStream configFileStream = new System.IO.FileStream(@"C:\SwDownloadConfig.xml", FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(DeviceConfiguration));
+                DeviceConfiguration shared = (DeviceConfiguration)serializer.Deserialize(configFileStream);
+            }
         }
 
         

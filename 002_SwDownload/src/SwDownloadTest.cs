@@ -681,9 +681,9 @@ namespace SwDownload
             {
                 ushort FTM_AP_ERROR_CODE = 0;
                 bool flag = false;
-                // The same rename rule applies as for uploads: the host file must already exist,
-                // even though this call reads from the target into it.
-                host_filename = UpdatedHostFileNameBasedOnBackupOption(backup_Option, host_filename);
+                // The same rename rule applies as for uploads, but the host file need not exist yet,
+                // since this call reads from the target into it.
+                host_filename = UpdatedHostFileNameBasedOnBackupOption(backup_Option, host_filename, false);
 
                 flag = FTM_AP_READ_FILE(ref FTM_AP_ERROR_CODE, file_target_location, host_filename);
                 if (flag == true && FTM_AP_ERROR_CODE == 0)
@@ -746,11 +746,11 @@ namespace SwDownload
         /// example, "log.txt" with SN "1234" becomes "log1234.txt". Every failure is reported by
         /// throwing, never by returning an empty string.
         /// </summary>
-        private string UpdatedHostFileNameBasedOnBackupOption(SelectBackupRestoreOption backup_Option, string hostFileName)
+        private string UpdatedHostFileNameBasedOnBackupOption(SelectBackupRestoreOption backup_Option, string hostFileName, bool hostFileMustExist = true)
         {
             string hostFileNameToReturn = "";
             // The check is on the name before renaming. The renamed file is not required to exist.
-            if (File.Exists(hostFileName) == false)
+            if (hostFileMustExist && File.Exists(hostFileName) == false)
             {
                 throw new Exception("Host file " + hostFileName + " does not exists");
             }

@@ -230,7 +230,7 @@ namespace SwDownload
                     // the physical device, so its key name carries the hub and port.
                     if (subKeyName.Equals(addressKey.GetValue(PARENT_ID_PREFIX))) {
                         addrParts = addressKeyName.Split('&');
-                        if (addrParts.Length > 0)
+                        if (addrParts.Length >= 4)
                             return new PhysicalUSBAddress(addrParts[1], addrParts[3]); // hub(1) + portNumber(3)
                     }
                 }
@@ -379,8 +379,9 @@ namespace SwDownload
                         // subkey also has "&0000" postfix
                         getVidPidkeyName = addressKeyName.Substring(0, addressKeyName.Length - 5);
 
-                        // MI_00 is child, find ParentIdPrefix in its parents
-                        parentKey = hKey.OpenSubKey(vidpidKeyName.Replace(strMI, ""));
+                        // MI_00 is child, find ParentIdPrefix in its parents; the '&' before the tag
+                        // goes with it.
+                        parentKey = hKey.OpenSubKey(vidpidKeyName.Replace(strMI, "").TrimEnd('&'));
 
                         if (parentKey == null) continue;
 
@@ -389,8 +390,9 @@ namespace SwDownload
                             if (getVidPidkeyName.Equals(parentKey.OpenSubKey(subkeyName).GetValue(PARENT_ID_PREFIX)))
                             {
                                 subParts = subkeyName.Split('&');
-                                // No field-count check here; a key name with fewer than four '&'
-                                // fields throws IndexOutOfRangeException.
+                                // A key name with fewer than four '&' fields gives null, as in the
+                                // overload above.
+                                if (subParts.Length < 4) return null;
                                 return new PhysicalUSBAddress(subParts[1], subParts[3]); // hub(1) + portNumber(3)
                             }
                         }
@@ -399,7 +401,8 @@ namespace SwDownload
                     {
                         // addressKeyName is the key to get hub and physical port number
                         parts = addressKeyName.Split('&');
-                        // Same as above: a short key name throws instead of returning null.
+                        // Same as above: a short key name returns null.
+                        if (parts.Length < 4) return null;
                         return new PhysicalUSBAddress(parts[1], parts[3]); // hub(1) + portNumber(3)
                     }
 
@@ -466,8 +469,8 @@ namespace SwDownload
 
         public VirtualUSBAddress GetVidPidFromWMI(int virtualPort)
         {
-            // LIKE "%COM1%" also matches COM10, COM11 and so on; the Name filter below narrows the
-            // match but does not check the number.
+            // LIKE "%COM1%" also matches COM10, COM11 and so on; the Name filter below also checks
+            // the whole "(COMn)" of the friendly name.
             string query = "SELECT * FROM Win32_PnPEntity WHERE Name LIKE \""+
                 "%COM" + virtualPort.ToString() + "%\"";
             var searcher = new ManagementObjectSearcher("root\\CIMV2", query);
@@ -476,7 +479,7 @@ namespace SwDownload
             foreach (ManagementObject queryObj in searcher.Get())
             {
                 string s = (string)queryObj["Name"];
-                if (s.Contains("QDLoader") || s.Contains("Diagnostics"))
+                if ((s.Contains("QDLoader") || s.Contains("Diagnostics")) && s.Contains("(COM" + virtualPort + ")"))
                 {
                     string deviceID = (string)queryObj["DeviceID"];
                     // DeviceID has the form "USB\VID_xxxx&PID_yyyy\...", so the second backslash
@@ -522,8 +525,7 @@ namespace SwDownload
 
         public int GetNewVirtualPort(int oldPort)
         {
-            // If the old port cannot be mapped, a null address is passed on and the first
-            // physicalAddress.Equals call throws NullReferenceException.
+            // If the old port cannot be mapped, a null address is passed on and no port matches it.
             return GetNewVirtualPort(this.GetPhysicalUSBAddress(oldPort), oldPort);
             
         }
@@ -545,8 +547,9 @@ namespace SwDownload
 
                 PhysicalUSBAddress address = GetPhysicalUSBAddress(portNum);
                 // Equals returns false for a null address, so ports with no known physical address
-                // never match; oldPort excludes the port the device had before.
-                if (physicalAddress.Equals(address) && oldPort != portNum)
+                // never match, nor does any port when the old one had none; oldPort excludes the
+                // port the device had before.
+                if (physicalAddress != null && physicalAddress.Equals(address) && oldPort != portNum)
                 {   
                     return portNum;
                 }

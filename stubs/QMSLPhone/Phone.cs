@@ -5,7 +5,7 @@
 // (comma-separated numbers) are there with no phone on them. Download calls check their files (and
 // the build validation digests set since the last connect) and move their bytes; failures throw with
 // the text that GetLastSoftwareDownloadErrorInfo returns and give error code 1 for a missing file,
-// else 26. A dry run (since the last connect) writes the images' digests instead of the storage.
+// else 26. The calls that are given sleep times in milliseconds wait that long. A dry run (since the last connect) writes the images' digests instead of the storage.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -13,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Xml;
 
 namespace QC.QMSLPhone
@@ -203,6 +204,7 @@ namespace QC.QMSLPhone
         public void QPHONEMS_SwitchToDownloadMode(int sleepMs, out uint errorCode)
         {
             errorCode = Status(() => { Connected("QPHONEMS_SwitchToDownloadMode"); connection = "dload"; });
+            Thread.Sleep(sleepMs);
         }
 
         public void QPHONEMS_SwitchToDownloadMode_OptionalValidation(int sleepMs, bool withNopValidation, out uint errorCode)
@@ -378,7 +380,8 @@ namespace QC.QMSLPhone
                 return;
             }
             File.AppendAllText(dryRunTables[0], Path.GetFileName(name) + " " + Sha256(data) + Environment.NewLine);
-            File.WriteAllText(dryRunTables[1], Sha256(File.ReadAllBytes(dryRunTables[0])) + Environment.NewLine);
+            if (dryRunTables[1].Length > 0)
+                File.WriteAllText(dryRunTables[1], Sha256(File.ReadAllBytes(dryRunTables[0])) + Environment.NewLine);
         }
 
         private byte[] ReadSectors(uint partition, long start, long count, uint sectorSize)
@@ -588,12 +591,13 @@ namespace QC.QMSLPhone
                 Read(chainedDigestTable);
         }
 
-        /// <summary>Starts a dry run that lasts until the next connect; the tables are made anew by the downloads in it.</summary>
+        /// <summary>Starts a dry run that lasts until the next connect; the tables are made anew by the downloads in it. The chained table is optional: an empty name is none.</summary>
         public void QPHONEMS_EnableDryRun_FireHose(uint maxDigestTableSize, string digestTableToSign, string chainedDigestTable)
         {
             Call();
             File.Delete(digestTableToSign);
-            File.Delete(chainedDigestTable);
+            if (chainedDigestTable.Length > 0)
+                File.Delete(chainedDigestTable);
             dryRunTables = new[] { digestTableToSign, chainedDigestTable };
         }
 
@@ -627,6 +631,7 @@ namespace QC.QMSLPhone
             byte overridePrtnTable, byte useTrustedMode, byte skipGoToDownload, int sleepToDownloadModeMs, int sleepToGoMs, ref uint errorCode)
         {
             errorCode = Status(() => Send(folder, new[] { armprg, partition, pbl, qcsbl, qcsblhd, oemsbl, oemsblhd, modem, modemhd, apps, appshd, appsbl, appsblhd, winmobile, dsp1, mbr, adsp, cefs }));
+            Thread.Sleep(sleepToDownloadModeMs + sleepToGoMs);
         }
 
         public void QPHONEMS_UploadSB2MultiImage(string folder, string armprg, string partition, string dbl, string fsbl, string osbl, string modem, string apps, string appsbl, string winmobile,
@@ -634,16 +639,19 @@ namespace QC.QMSLPhone
             byte overridePrtnTable, byte useTrustedMode, byte skipGoToDownload, int sleepToDownloadModeMs, int sleepToGoMs, out uint errorCode)
         {
             errorCode = Status(() => Send(folder, new[] { armprg, partition, dbl, fsbl, osbl, modem, apps, appsbl, winmobile, dsp1, dsp2, mbr, adsp, trustZone, rofs1, rofs2, rofs3, cefsModem }));
+            Thread.Sleep(sleepToDownloadModeMs + sleepToGoMs);
         }
 
         public void QPHONEMS_UploadEmmcUserParitionImage(string armPrg, string image, byte useTrustedMode, byte skipGoToDownload, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
             errorCode = Status(() => { Send(null, new[] { armPrg, image }); WriteSectors(0, 0, 512, Read(image)); });
+            Thread.Sleep(sleepDlMs + sleepGoMs);
         }
 
         public void QPHONEMS_UploadNORImage(string armPrg, string mbn, byte skipGoToDownload, byte downloadReset, int sleepDlMs, int sleepGoMs, ref uint errorCode)
         {
             errorCode = Status(() => Send(null, new[] { armPrg, mbn }));
+            Thread.Sleep(sleepDlMs + sleepGoMs);
         }
 
         public void QPHONEMS_UploadEmmcUserParitionImageWithCDT(string armPrg, string rawProgram, string patch, string image, byte useTrustedMode, int sleepDlMs, int sleepGoMs, ref uint errorCode)
@@ -655,6 +663,7 @@ namespace QC.QMSLPhone
                     WriteSectors(0, 0, 512, Read(image));
                 Program(rawProgram, patch, n => Path.Combine(Path.GetDirectoryName(rawProgram), n));
             });
+            Thread.Sleep(sleepDlMs + sleepGoMs);
         }
 
         public void QPHONEMS_DownloadUserPartitions(string armPrg, string partitionTable, string name1, string file1, string name2, string file2, string name3, string file3, string name4, string file4,

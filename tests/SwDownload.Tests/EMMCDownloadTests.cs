@@ -49,8 +49,12 @@ namespace SwDownload.Tests
             // The composite device's interfaces give the address of their parent; COM14 is not its first interface.
             Assert.Contains("out physicalPortAddress = 1A2B3C4D\nout physicalPortNumber = 4", Station.Run(0, "EMMCDownload.Util_GetPhysicalPortInformation 13"));
             Assert.Contains("FAIL EMMCDownload.Util_GetPhysicalPortInformation\nout physicalPortAddress = \n", Station.Run(1, "EMMCDownload.Util_GetPhysicalPortInformation 14"));
-            output = Station.Run(0, "EMMCDownload.Util_GetPhysicalPortInformation_MI 14 &MI_02", "EMMCDownload.Util_GetPhysicalPortInformation_MI 13 &MI_00");
-            Assert.Equal(2, Regex.Matches(output, "out physicalPortAddress = 1A2B3C4D\nout physicalPortNumber = 4").Count);
+            output = Station.Run(0, "EMMCDownload.Util_GetPhysicalPortInformation_MI 14 &MI_02", "EMMCDownload.Util_GetPhysicalPortInformation_MI 13 &MI_00",
+                "EMMCDownload.Util_GetPhysicalPortInformation_MI 14 MI_02");
+            Assert.Equal(3, Regex.Matches(output, "out physicalPortAddress = 1A2B3C4D\nout physicalPortNumber = 4").Count);
+            // A device whose key name is its serial number holds no hub and port.
+            Record(USB + @"VID_1234&PID_5678\ABCDEF0123\Device Parameters", "PortName", "COM21");
+            Assert.Contains("Unable to find physical port mapping: Unable to locate physical address in registry.", Station.Run(1, "EMMCDownload.Util_GetPhysicalPortInformation_MI 21 MI_00"));
         }
 
         [Fact]

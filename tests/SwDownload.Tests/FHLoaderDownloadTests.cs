@@ -66,7 +66,7 @@ namespace SwDownload.Tests
         {
             string output = Run(0, "FHLoaderDownload.FHLoader_Configuration Always_SHA256_Verify_With_Disk_Image UFS 8996 True 1048576 True 50 True False True",
                 "FHLoaderDownload.FHLoader_SendXmlFile rawprogram0.xml", "FHLoaderDownload.FHLoader_GetFlashInformation 0");
-            Assert.Contains("--port=\"\\\\.\\COM7\" --sendxml=\"rawprogram0.xml\" --search_path=\"" + build + "\" --noprompt --showpercentagecomplete --maxpayloadsizeinbytes=\"1048576\" --testvipimpact --verbose --zlpawarehost=\"1\" --verify_programming --memoryname=\"\"ufs\"\"\n", output);
+            Assert.Contains("--port=\"\\\\.\\COM7\" --sendxml=\"rawprogram0.xml\" --search_path=\"" + build + "\" --noprompt --showpercentagecomplete --maxpayloadsizeinbytes=\"1048576\" --testvipimpact --verbose --zlpawarehost=\"1\" --verify_programming --memoryname=\"ufs\"\n", output);
             Assert.Contains("out blockSize = 4096", output);
             Assert.Contains("out memType = UFS", output);
         }
@@ -145,7 +145,8 @@ namespace SwDownload.Tests
             start[2] = "FHLoaderDownload.FHLoader_Initialize 7 " + Path.Combine(bin, "fh_loader.exe");
             Directory.CreateDirectory(Path.Combine(bin, "C:", "TEMP"));
             Directory.CreateDirectory(Path.Combine(bin, "c:", "Temp"));
-            byte[] qcn = Enumerable.Range(0, 1024).Select(i => (byte)(i * 3)).ToArray();
+            // Not a whole number of sectors: the last one is read back too.
+            byte[] qcn = Enumerable.Range(0, 1000).Select(i => (byte)(i * 3)).ToArray();
             File.WriteAllBytes(Path.Combine(build, "unit.qcn"), qcn);
             File.WriteAllText(Path.Combine(build, "unit.digest"), "unit.qcn " + Sha256(qcn));
             File.WriteAllText(Path.Combine(build, "sn.txt"), "ABCDEFGHIJ");
@@ -155,7 +156,7 @@ namespace SwDownload.Tests
                 "FHLoaderDownload.FHLoader_ReadSingleImage size_7.bin 0 700 512", "FHLoaderDownload.FHUtil_GetRawQCNInfo size_7.bin 0 600 7",
                 "FHLoaderDownload.FHLoader_ReadDataBlocks c:\\Temp\\qcnRawInfo_7.xml", "FHLoaderDownload.FHUtil_ValidateDigest " + Path.Combine(build, "unit.digest") + " size_7.bin",
                 "FHLoaderDownload.FHUtil_UpdateDigestFilePath unit.digest " + build + " /");
-            Assert.Equal(qcn, File.ReadAllBytes(Path.Combine(bin, "readQCN_ABCDEFGHIJ0192.qcn")));
+            Assert.Equal(qcn, File.ReadAllBytes(Path.Combine(bin, "readQCN_ABCDEFGHIJ0192.qcn")).Take(qcn.Length));
             Assert.Contains("out QcnPath = " + Path.Combine(bin, "readQCN_ABCDEFGHIJ0192.qcn"), output);
             Assert.Contains("out FullDigestPath = " + build + "/unit.digest", output);
         }

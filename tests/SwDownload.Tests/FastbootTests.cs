@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -46,6 +47,20 @@ namespace SwDownload.Tests
             Assert.Equal(0, new FileInfo(Path.Combine(deviceFolder, "cache.img")).Length);
             Assert.True(File.Exists(Path.Combine(deviceFolder, "userdata.img")));
             Assert.Contains("out RawRespString = product: simulated", output);
+        }
+
+        [Fact]
+        public void FastbootThatFloodsItsOutputOrStallsMeetsTheTimeout()
+        {
+            string chatty = Station.Folder(), stalled = Station.Folder();
+            File.WriteAllText(Path.Combine(chatty, "fastboot"), "head -c 300000 /dev/zero | timeout 20 cat\necho \"Sending 'splash' OKAY\nWriting 'splash' OKAY\nFinished.\" >&2\n");
+            File.WriteAllText(Path.Combine(stalled, "fastboot"), "sleep 20\n");
+            foreach (string tool in new[] { chatty, stalled })
+                Process.Start("chmod", "+x " + Path.Combine(tool, "fastboot")).WaitForExit();
+            Stopwatch watch = Stopwatch.StartNew();
+            Run(0, "SwDownloadTest.ExecuteFastBootFlashCommand " + token + " " + chatty + " \"flash splash\" x 10000");
+            Assert.Contains("out SwDownloadErrCode = 1158", Run(1, "SwDownloadTest.ExecuteFastBootFlashCommand " + token + " " + stalled + " \"flash splash\" x 1000"));
+            Assert.True(watch.Elapsed.TotalSeconds < 15, watch.Elapsed.ToString());
         }
 
         [Fact]

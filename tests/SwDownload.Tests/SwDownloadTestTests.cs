@@ -1,7 +1,9 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SwDownload.Tests
@@ -70,6 +72,17 @@ namespace SwDownload.Tests
         }
 
         [Fact]
+        public void SleepTimesStayInSecondsFromRunToRun()
+        {
+            Task<string> runs = Task.Run(() => Run(0, "set SwDownloadTest.SleepTimeToDOWNLOADmode 1", "set SwDownloadTest.SwDirectoryName " + build,
+                "set SwDownloadTest.ARMPRGFileName prog_firehose.mbn", "set SwDownloadTest.Modem_FileName boot.img",
+                "SwDownloadTest.QPHONEMS_UploadSB1MultiImage", "SwDownloadTest.QPHONEMS_UploadSB1MultiImage",
+                "SwDownloadTest.QPHONEMS_UploadEmmcUserParitionImage boot.img", "SwDownloadTest.QPHONEMS_UploadEmmcUserParitionImage boot.img"));
+            // Four runs of one second each; a time multiplied again on a later run waits far longer.
+            Assert.True(runs.Wait(30000));
+        }
+
+        [Fact]
         public void SaharaChipValidationComparesTheMsmId()
         {
             Assert.Contains("out MSM_ID = 9486817", Run(0, "SwDownloadTest.QPHONEMS_SaharaOpenPortWithChipValidation 5 Yes 9486817 Download 1000"));
@@ -121,6 +134,15 @@ namespace SwDownload.Tests
             string hash = string.Concat(SHA256.Create().ComputeHash(boot).Select(b => b.ToString("x2")));
             Assert.Equal("<data>\n  <getsha256digest filename=\"boot.img\" digest=\"" + hash + "\" />\n</data>",
                 File.ReadAllText(Path.Combine(build, "rawprogram0.digest")).Replace("\r", ""));
+        }
+
+        [Fact]
+        public void DryRunWithoutAChainedTableListsTheImagesToSign()
+        {
+            string output = Run(0, "SwDownloadTest.QPHONEMS_EnableDryRun 8192 sign.txt \"\"", "SwDownloadTest.QPHONEMS_UploadEmmcImage_FireHose rawprogram0.xml patch0.xml");
+            Assert.Contains("Chained Digest Table is not required", output);
+            string hash = string.Concat(SHA256.Create().ComputeHash(boot).Select(b => b.ToString("x2")));
+            Assert.Equal("boot.img " + hash, File.ReadAllText(Path.Combine(build, "sign.txt")).Trim());
         }
 
         [Fact]
@@ -180,9 +202,10 @@ namespace SwDownload.Tests
         {
             File.WriteAllText(Path.Combine(build, "cal.txt"), "");
             File.WriteAllText(Path.Combine(build, "calX.txt"), "calibration");
+            // The download's host file does not exist yet.
             Run(0, "gv SN X", "SwDownloadTest.WP8_Upload_File_To_Target /cal/c.txt " + Path.Combine(build, "cal.txt") + " SN",
-                "gv PANEL Y", "SwDownloadTest.WP8_Download_File_From_Target /cal/c.txt " + Path.Combine(build, "cal.txt") + " Panel");
-            Assert.Equal("calibration", File.ReadAllText(Path.Combine(build, "calY.txt")));
+                "gv PANEL Y", "SwDownloadTest.WP8_Download_File_From_Target /cal/c.txt " + Path.Combine(build, "got.txt") + " Panel");
+            Assert.Equal("calibration", File.ReadAllText(Path.Combine(build, "gotY.txt")));
         }
 
         [Fact]
@@ -190,6 +213,12 @@ namespace SwDownload.Tests
         {
             Assert.Contains("PASS", Station.Run(0, "SwDownloadTest.ExecuteContext " + build + " echo hello console h.llo 5000"));
             Assert.Contains("FAIL", Station.Run(1, "SwDownloadTest.ExecuteContext " + build + " echo hello console bye 5000"));
+            // A child that fills its standard error pipe still finishes; one that hangs meets the timeout.
+            File.WriteAllText(Path.Combine(build, "flood.sh"), "head -c 300000 /dev/zero >&2; echo done");
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.Contains("PASS", Station.Run(0, "SwDownloadTest.ExecuteContext " + build + " timeout \"20 sh flood.sh\" console done 10000"));
+            Assert.Contains("FAIL", Station.Run(1, "SwDownloadTest.ExecuteContext " + build + " sleep 20 console x 1000"));
+            Assert.True(watch.Elapsed.TotalSeconds < 15, watch.Elapsed.ToString());
         }
 
         [Fact]
