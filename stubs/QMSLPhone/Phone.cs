@@ -5,7 +5,8 @@
 // (comma-separated numbers) are there with no phone on them. Download calls check their files (and
 // the build validation digests set since the last connect) and move their bytes; failures throw with
 // the text that GetLastSoftwareDownloadErrorInfo returns and give error code 1 for a missing file,
-// else 26. The calls that are given sleep times in milliseconds wait that long. A dry run (since the last connect) writes the images' digests instead of the storage.
+// else 26. The calls that are given sleep times in milliseconds wait that long. A dry run (since
+// the last connect) writes the images' digests instead of the storage.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
