@@ -454,7 +454,7 @@ namespace SwDownload
                 {
                     // 1102 means the COM port was never listed; the library connect is not
                     // attempted.
-                    SwDownloadErrCode = 1102;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PORT_NOT_FOUND_ConnectToServer;
                     Verify_Error_Type(ApiFailure);
                     UpdateDebugWindow("Target port: " + iPortNumber + " was not found!");
                     this.ErrorInfo = "PortNotFound";
@@ -468,7 +468,7 @@ namespace SwDownload
                 if (!VerifyPhoneConnect(20, 1000))
                 {
                     UpdateDebugWindow("Phone is not connected: " + iPortNumber);
-                    SwDownloadErrCode = 1103;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PHONE_NOT_CONNECTED_ConnectToServer;
                     Verify_Error_Type(ApiFailure);
                     // Disconnected before returning so the failed session is not left open for the
                     // next test.
@@ -503,14 +503,14 @@ namespace SwDownload
                 // catch below, which keeps the code and returns false.
                 if (expectedPortInformation == null)
                 {
-                    SwDownloadErrCode = 1105;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PORT_INFO_IS_NULL;
                     throw new System.Exception("Expected port information can not be null");
                 }
 
                 if (expectedPortInformation.Length == 0)
                 {
 
-                    SwDownloadErrCode = 1106;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_PORT_INFORMATION;
                     throw new System.Exception("No port information provided");
                 }
 
@@ -657,7 +657,7 @@ namespace SwDownload
             if (phone == null)
             {
                 UpdateDebugWindow("Failed to get the phone object");
-                SwDownloadErrCode = 1109;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_SB2MultiImageUpload;
                 Verify_Error_Type(ApiFailure);
                 return false;
             }
@@ -670,7 +670,7 @@ namespace SwDownload
                 if (!phone.IsPhoneConnected())
                 {
                     UpdateDebugWindow("Phone is not connected correctly");
-                    SwDownloadErrCode = 1110;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PHONE_NOT_CONNECTED_CORRECTLY;
                     Verify_Error_Type(ApiFailure);
                     // Runs before the return, so no server connection is left open after this
                     // failure.
@@ -715,7 +715,7 @@ namespace SwDownload
             if (phone == null)
             {
                 UpdateDebugWindow("Failed to get the phone object");
-                SwDownloadErrCode = 1111;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_UploadSB1BootLoader;
                 Verify_Error_Type(ApiFailure);
                 return false;
             }

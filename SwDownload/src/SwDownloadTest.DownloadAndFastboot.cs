@@ -40,7 +40,7 @@ namespace SwDownload
                 // Fails with 1169 before any path is built or directory created.
                 if (!VerifyPhoneConnect(20, 1000))
                 {
-                    SwDownloadErrCode = 1169;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_BACKUPNVFROMMOBILETOQCN;
                     Verify_Error_Type(true);
                     return false;
                 }
@@ -173,7 +173,7 @@ namespace SwDownload
             }
             catch (Exception ex)
             {
-                SwDownloadErrCode = 1170;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_CHECKDEVICESTATUS;
                 Verify_Error_Type(false);
                 UpdateDebugWindow(ex.Message);
                 return false;
@@ -204,7 +204,7 @@ namespace SwDownload
             {
                 // An empty version is error 1128 and returns before the date is checked; an empty
                 // date is 1129.
-                SwDownloadErrCode = 1128;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PHONE_VERSION;
                 Verify_Error_Type(bErrorType);
                 return false;
             }
@@ -215,7 +215,7 @@ namespace SwDownload
             }
             else
             {
-                SwDownloadErrCode = 1129;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_COMPILE_DATE;
                 Verify_Error_Type(bErrorType);
                 return false;
             }
@@ -334,7 +334,7 @@ namespace SwDownload
                 {
                     // Error 1160 is set and reported before the throw. The catch then only logs,
                     // so the code is reported once.
-                    SwDownloadErrCode = 1160;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_DIRECTORY_DOES_NOT_EXISTS;
                     Verify_Error_Type(bErrorType);
                     throw new Exception("Directory: " + sBinaryImageFolder + " does not exists!");
                 }
@@ -609,7 +609,7 @@ namespace SwDownload
                         }
 
                     }
-                    SwDownloadErrCode = 1136;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_FIND_PORT;
                     Verify_Error_Type(bErrorType);
                     UpdateDebugWindow("Failed to find the target port " + strPortNumber);
 
@@ -617,7 +617,7 @@ namespace SwDownload
                 }
                 else
                 {
-                    SwDownloadErrCode = 1137;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PORT_NOT_GREATER_THAN_ZERO;
                     throw new Exception("PortNumber needs to be > 0");
                 }
                 
@@ -861,7 +861,7 @@ namespace SwDownload
 
                 if (token.Length == 0)
                 {
-                    SwDownloadErrCode = 1138;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_INCORRECT_TOKEN_PROVIDED_UploadAPImageUsingFastboot;
                     throw new System.Exception("Incorrect Token provided!");
                 }
 
@@ -869,20 +869,20 @@ namespace SwDownload
                 {
                     if (!Directory.Exists(fastbootToolDirectory))
                     {
-                        SwDownloadErrCode = 1139;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_FASTBOOT_TOOL_DIRECTORY_UploadAPImageUsingFastboot;
                         throw new System.Exception("FastBoot Tool Directory does not exists! " + fastbootToolDirectory);
                     }
                 }
 
                 if (!Directory.Exists(apImageDirectory))
                 {
-                    SwDownloadErrCode = 1140;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_APIMAGE_TOOL_DIRECTORY_UploadAPImageUsingFastboot;
                     throw new System.Exception("APImageDirectory Tool Directory does not exists! " + apImageDirectory);
                 }
 
                 if (commaDelimitedFileNames.Length == 0)
                 {
-                    SwDownloadErrCode = 1141;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_EMPTY_COMMA_DELIMITED_FILE_UploadAPImageUsingFastboot;
                     throw new System.Exception("Comma delimited file name field is empty " + commaDelimitedFileNames);
                 }
 
@@ -900,7 +900,7 @@ namespace SwDownload
 
                 if (delimitedFiles.Length == 0)
                 {
-                    SwDownloadErrCode = 1142;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_FILE_NAMES;
                     throw new System.Exception("Failed to get the file names !");
                 }
 
@@ -962,7 +962,7 @@ namespace SwDownload
 
                     if (!System.Text.RegularExpressions.Regex.IsMatch(output, fastbootFlashRegular))
                     {
-                        SwDownloadErrCode = 1143;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_PROGRAM_COMMAND_UploadAPImageUsingFastboot;
                         throw new System.Exception("Failed to program the command " + runCommand);
                     }
 
@@ -1012,13 +1012,13 @@ namespace SwDownload
 
                 if (token.Length == 0)
                 {
-                    SwDownloadErrCode = 1144;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_INCORRECT_TOKEN_PROVIDED_ExecuteFastbootFlashCommand;
                     throw new System.Exception("Incorrect Token provided!");
                 }
 
                 if (!Directory.Exists(fastbootToolDirectory))
                 {
-                    SwDownloadErrCode = 1145;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_FASTBOOT_TOOL_DIRECTORY_ExecuteFastbootFlashCommand;
                     throw new System.Exception("FastBoot Tool Directory does not exists! " + fastbootToolDirectory);
                 }
 
@@ -1061,13 +1061,13 @@ namespace SwDownload
 
                 if (token.Length == 0)
                 {
-                    SwDownloadErrCode = 1146;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_INCORRECT_TOKEN_PROVIDED_ExecuteFastbootRebootCommand;
                     throw new System.Exception("Incorrect Token provided!");
                 }
 
                 if (!Directory.Exists(fastbooToolDirectory))
                 {
-                    SwDownloadErrCode = 1147;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_FASTBOOT_TOOL_DIRECTORY_ExecuteFastbootRebootCommand;
                     throw new System.Exception("FastBoot Tool Directory does not exists! " + fastbooToolDirectory);
                 }
 
@@ -1137,12 +1137,12 @@ namespace SwDownload
                             return true;
                         }
                     }
-                    SwDownloadErrCode = 1148;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_DEVICE_NOT_IN_FASTBOOT;
                     UpdateDebugWindow("Device not found to be in ADB mode with Token " + token);
                 }
                 else
                 {
-                    SwDownloadErrCode = 1148;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_DEVICE_NOT_IN_FASTBOOT;
                     UpdateDebugWindow("Device not found to be in ADB mode with Token " + token);
                 }
 

@@ -26,7 +26,7 @@ namespace SwDownload
 				this.UpdateDebugWindow("Failed to get the phone object");
 				// Each test has its own code for a missing phone object: 1112 here, then 1113,
 				// 1114 and 1115 in the tests below.
-				SwDownloadErrCode = 1112;
+				SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_UploadSB1MultiImage;
 				Verify_Error_Type(expectingError);
 				return false;
 			}
@@ -219,7 +219,7 @@ namespace SwDownload
 			if ( phone == null) 
 			{
 					this.UpdateDebugWindow("Failed to get the phone object");
-					SwDownloadErrCode = 1113;
+					SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_UploadSB2MultiImage;
 					Verify_Error_Type(expectingError);
 					return false;
 			}
@@ -347,7 +347,7 @@ namespace SwDownload
             if (phone == null)
 			{
 					this.UpdateDebugWindow("Failed to get the phone object");
-					SwDownloadErrCode = 1114;
+					SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_SwitchToDownloadMode;
 					Verify_Error_Type(expectingError);
 					return false;
 			}
@@ -409,7 +409,7 @@ namespace SwDownload
             if (phone == null) 
 			{
 					this.UpdateDebugWindow("Failed to get the phone object");
-					SwDownloadErrCode = 1115;
+					SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_SwitchToDownloadMode_NopValidationOptional;
 					Verify_Error_Type(expectingError);
 					return false;
 			}

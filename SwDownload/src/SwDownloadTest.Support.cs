@@ -266,13 +266,13 @@ namespace SwDownload
                 //Boundary check
                 if (token.Length == 0)
                 {
-                   SwDownloadErrCode = 1149;
+                   SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_INCORRECT_TOKEN_PROVIDED_FastbootRawCommand;
                    throw new Exception("Incorrect Token provided!");
                 }
                 //Boundary check
                 if ((fastbootToolDirectory.Length > 0) && !Directory.Exists(fastbootToolDirectory))
                 {
-                    SwDownloadErrCode = 1150;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_FASTBOOT_TOOL_DIRECTORY_FastbootRawCommand;
                     throw new Exception("FastBoot Tool Directory does not exists! " + fastbootToolDirectory);
                 }
                                
@@ -334,13 +334,13 @@ namespace SwDownload
                 //Boundary check
                 if (token.Length == 0)
                 {
-                   SwDownloadErrCode = 1151;
+                   SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_INCORRECT_TOKEN_PROVIDED_FastbootEraseCommand;
                    throw new Exception("Incorrect Token provided!");
                 }
                 //Boundary check
                 if (EraseUserPartitionList.Length == 0)
                 {
-                    SwDownloadErrCode = 1152;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_INCORRECT_PARTITION_NAME_PROVIDED;
                     throw new Exception("Incorrect Partition name provided!");
                 }
                 
@@ -349,7 +349,7 @@ namespace SwDownload
                 {
                     // Unlike FastBootRawCommand, the directory is required here. Directory.Exists
                     // returns false for an empty string, so an empty value also gives 1153.
-                    SwDownloadErrCode = 1153;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NO_FASTBOOT_TOOL_DIRECTORY_FastbootEraseCommand;
                     throw new Exception("FastBoot Tool Directory does not exists! " + fastbootToolDirectory);
                 }
                 
@@ -387,7 +387,7 @@ namespace SwDownload
                     // list stay erased and later ones are not touched.
                     if(Regex.IsMatch (erasingRespString, fastbootEraseRegular) == false)
                     {
-                        SwDownloadErrCode = 1154;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_PROGRAM_COMMAND_FastbootEraseCommand;
                         throw new Exception("Failed to program the command " + eraseCommand);
                     }
                 }
@@ -500,14 +500,14 @@ namespace SwDownload
                     {
 	                    process.ErrorDataReceived -= new DataReceivedEventHandler(process_ErrorDataReceived);
 			            if (!process.CloseMainWindow()) process.Kill();
-                        SwDownloadErrCode = 1155;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TIMEDOUT_CLOSING_THE_PROCESS_ExecuteCommand_StandardOut;
                         throw new System.Exception("Timedout! closing the process");
                     }
                     else
 		            {
 	                    process.ErrorDataReceived -= new DataReceivedEventHandler(process_ErrorDataReceived);
 			            process.Kill();
-                        SwDownloadErrCode = 1156;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TIMEDOUT_KILL_THE_PROCESS_ExecuteCommand_StandardOut;
                         throw new System.Exception("Timedout, and not responding; therefore, Kill the process");		                
 		            }
                 }
@@ -551,14 +551,14 @@ namespace SwDownload
                     {
 	                    process.ErrorDataReceived -= new DataReceivedEventHandler(process_ErrorDataReceived);
 			            if (!process.CloseMainWindow()) process.Kill();
-                        SwDownloadErrCode = 1157;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TIMEDOUT_CLOSING_THE_PROCESS_ExecuteCommand;
                         throw new System.Exception("Timedout! closing the process");
                     }
                     else
 		            {
 	                    process.ErrorDataReceived -= new DataReceivedEventHandler(process_ErrorDataReceived);
 			            process.Kill();
-                        SwDownloadErrCode = 1158;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TIMEDOUT_KILL_THE_PROCESS_ExecuteCommand;
                         throw new System.Exception("Timedout, and not responding; therefore, Kill the process");		                
 		            }
                 }
@@ -604,7 +604,7 @@ namespace SwDownload
             }
 	        
 	        // A missing file sets 1159 and throws to the caller instead of returning false.
-	        SwDownloadErrCode = 1159;
+	        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_FIND_FILE;
 	        Verify_Error_Type(verifyError);
 	        
             throw new System.Exception ("Failed to find the file " + file);
@@ -652,7 +652,7 @@ namespace SwDownload
                     }
                     else
                     {
-                        SwDownloadErrCode = 1160;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_DIRECTORY_DOES_NOT_EXISTS;
                         Verify_Error_Type(verifyError);
                         throw new System.Exception("Directory: " + directoryPath + " does not exists!");
                     }
@@ -660,13 +660,13 @@ namespace SwDownload
 
                 if (!File.Exists(sCefsModemFileName))
                 {
-                    SwDownloadErrCode = 1161;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_FIND_CEFS_MODEM_FILE;
                     throw new Exception ("Failed to find CEFS file: " + sCefsModemFileName);
                 }
             
                 if (!File.Exists(sPartitionFileName))
                 {
-                    SwDownloadErrCode = 1162;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_FIND_CEFS_PARTITION_FILE;
                     throw new Exception ("Failed to find CEFS file: " + sPartitionFileName);
                 }
 
@@ -747,7 +747,7 @@ namespace SwDownload
                 else
                 {
                     UpdateDebugWindow ("Do not have the panel number in correct format: " + portNumber.ToString());
-                    SwDownloadErrCode = 1163;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_DELAY_BASED_ON_PORT;
                     Verify_Error_Type (verifyError);
                     // Only this path returns false. An exception from either sleep is logged and
                     // the method still returns true.
@@ -796,7 +796,7 @@ namespace SwDownload
             }
             catch (Exception e)
             {
-                SwDownloadErrCode = 1164;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_DELAY_BASED_ON_PANEL;
                 Verify_Error_Type (verifyError);
                 UpdateDebugWindow(e.Message);
             }
@@ -894,7 +894,7 @@ namespace SwDownload
             }
             catch (Exception e)
             {
-                SwDownloadErrCode = 1166;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_UPDATE_TEST_RUN_PROCESS;
                 Verify_Error_Type (verifyError);
                 UpdateDebugWindow("Error encounter: " + e.Message);
             }

@@ -186,7 +186,7 @@ namespace SwDownload
             if (phone == null)
             {
                 UpdateDebugWindow("Failed to get the phone object");
-                SwDownloadErrCode = 1116;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_DLoad_SendNop;
                 Verify_Error_Type(failed);
                 return false;
             }
@@ -218,7 +218,7 @@ namespace SwDownload
             if (phone == null)
             {
                 UpdateDebugWindow("Failed to get the phone object");
-                SwDownloadErrCode = 1117;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_DLoad_SendNop_WithRetries;
                 Verify_Error_Type(failed);
                 return false;
             }
@@ -262,7 +262,7 @@ namespace SwDownload
             if (phone == null)
             {
                 UpdateDebugWindow("Failed to get the phone object");
-                SwDownloadErrCode = 1118;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_TO_GET_PHONE_OBJECT_QPHONEMS_UploadEmmcUserParitionImage;
                 Verify_Error_Type(failed);
                 return false;
             }
@@ -272,7 +272,7 @@ namespace SwDownload
             if (!Directory.Exists(sBuildPath))
             {
                 UpdateDebugWindow("Build directory does not exists !" + sBuildPath);
-                SwDownloadErrCode = 1119;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_BUILD_DIRECTORY_DOES_NOT_EXIST;
                 Verify_Error_Type(failed);
                 return false;
             }
@@ -287,7 +287,7 @@ namespace SwDownload
                 if (!File.Exists(sEmmcUserPartitionImage))
                 {
                     UpdateDebugWindow(String.Format("File {0} does not exists!", sEmmcUserPartitionImage));
-                    SwDownloadErrCode = 1120;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_PARTITION_IMAGE_FILE_DOES_NOT_EXIST;
                     Verify_Error_Type(failed);
                     return false;
                 }
@@ -304,7 +304,7 @@ namespace SwDownload
                     if (!File.Exists(sARMPRGFileName))
                     {
                         UpdateDebugWindow(String.Format("File {0} does not exists!", sARMPRGFileName));
-                        SwDownloadErrCode = 1121;
+                        SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_ARMPRG_FILE_DOES_NOT_EXIST;
                         Verify_Error_Type(failed);
                         return false;
                     }
@@ -631,7 +631,7 @@ namespace SwDownload
 
                 if (!File.Exists(nvDefinitionFile))
                 {
-                    SwDownloadErrCode = 1124;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_UNABLE_TO_FIND_NV_DEFINITION_FILE;
                     throw new Exception("NV Definition file lis not found!");
                 }
 
@@ -695,7 +695,7 @@ namespace SwDownload
                 }
                 if (!bSuccess) 
                 {
-                    SwDownloadErrCode = 1125;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NV_LOAD_FROM_MOBILE;
                     throw new Exception("Failed QLIB_NV_LoadNVsFromMobile");
                 }
 
@@ -790,7 +790,7 @@ namespace SwDownload
 
                 if (!File.Exists(qcnFile))
                 {
-                    SwDownloadErrCode = 1126;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_QCN_FILE_NOT_FOUND;
                     throw new Exception("QCN file: " + qcnFile + " Not found!");
                 }
 
@@ -829,7 +829,7 @@ namespace SwDownload
                 }
                 if (!bSuccess)
                 {
-                    SwDownloadErrCode = 1127;
+                    SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_NV_WRITE_TO_MOBILE;
                     throw new Exception("Failed NV_WriteNVsToMobile");
                 }
 
@@ -908,7 +908,7 @@ namespace SwDownload
             {
                 // Every failure in this step, a bad length included, is reported under this one
                 // code.
-                SwDownloadErrCode = 1168;
+                SwDownloadErrCode = (int)SwDownloadErrorCodes.SWDOWNLOAD_FAIL_SEND_DEFAULT_SPC;
                 Verify_Error_Type(false);
                 UpdateDebugWindow(ex.Message);
             }
