@@ -77,20 +77,20 @@ namespace SwDownload
         /// </summary>
         private string CreateGUIDString(uint data1, ushort data2, ushort data3, ulong data4)
         {
-            string input = string.Format("{0:X8}", data1);
-            string str2 = string.Format("{0:X4}", data2);
-            string str3 = string.Format("{0:X4}", data3);
-            string input2 = string.Format("{0:X16}", data4);
-            string str5 = "";
-            str5 = str5 + input2.Substring(14, 2);
-            str5 = str5 + input2.Substring(12, 2);
-            str5 = str5 + input2.Substring(10, 2);
-            str5 = str5 + input2.Substring(8, 2);
-            str5 = str5 + input2.Substring(6, 2);
-            str5 = str5 + input2.Substring(4, 2);
-            str5 = str5 + input2.Substring(2, 2);
-            str5 = str5 + input2.Substring(0, 2);
-            return (input + str2 + str3 + str5);
+            string data1Hex = string.Format("{0:X8}", data1);
+            string data2Hex = string.Format("{0:X4}", data2);
+            string data3Hex = string.Format("{0:X4}", data3);
+            string data4Hex = string.Format("{0:X16}", data4);
+            string data4Bytes = "";
+            data4Bytes = data4Bytes + data4Hex.Substring(14, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(12, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(10, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(8, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(6, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(4, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(2, 2);
+            data4Bytes = data4Bytes + data4Hex.Substring(0, 2);
+            return (data1Hex + data2Hex + data3Hex + data4Bytes);
         }
 
         /// <summary>
@@ -99,26 +99,26 @@ namespace SwDownload
         /// </summary>
         private object HexBufferToStruct(byte[] buf, int len, Type type)
         {
-            object obj2 = null;
-            IntPtr zero = IntPtr.Zero;
+            object structure = null;
+            IntPtr memory = IntPtr.Zero;
             try
             {
-                zero = Marshal.AllocHGlobal(len);
-                Marshal.Copy(buf, 0, zero, len);
-                obj2 = Marshal.PtrToStructure(zero, type);
+                memory = Marshal.AllocHGlobal(len);
+                Marshal.Copy(buf, 0, memory, len);
+                structure = Marshal.PtrToStructure(memory, type);
                 // The pointer is cleared after the free so the finally block frees memory only
                 // when an exception left it allocated.
-                Marshal.FreeHGlobal(zero);
-                zero = IntPtr.Zero;
+                Marshal.FreeHGlobal(memory);
+                memory = IntPtr.Zero;
             }
             finally
             {
-                if (zero != IntPtr.Zero)
+                if (memory != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(zero);
+                    Marshal.FreeHGlobal(memory);
                 }
             }
-            return obj2;
+            return structure;
         }
 
         /// <summary>
@@ -209,34 +209,34 @@ namespace SwDownload
         {
             int size = Marshal.SizeOf(typeof(gpt_header_t));
             byte[] buf = this.LoadBinary(filename, 0L, size);
-            gpt_header_t _t2 = (gpt_header_t) this.HexBufferToStruct(buf, size, typeof(gpt_header_t));
+            gpt_header_t header = (gpt_header_t) this.HexBufferToStruct(buf, size, typeof(gpt_header_t));
             // Only the signature is checked; the CRC fields are returned as read. A file shorter
             // than the header leaves zeros here and is rejected.
-            if (_t2.Signature != 0x5452415020494645L)
+            if (header.Signature != 0x5452415020494645L)
             {
                 throw new Exception(string.Format("@@@ERROR: file '{0}' does not contain a valid GPT Header", filename));
             }
-            return _t2;
+            return header;
         }
 
         private partition_info_t ParseAndCheckEntry(string filename, uint offset, uint entry_size)
         {
             int size = Marshal.SizeOf(typeof(partition_entry_t));
-            byte[] buf = this.LoadBinary(filename, (long) offset, size);
-            partition_entry_t _t = (partition_entry_t) this.HexBufferToStruct(buf, size, typeof(partition_entry_t));
+            byte[] buf = this.LoadBinary(filename, offset, size);
+            partition_entry_t entry = (partition_entry_t) this.HexBufferToStruct(buf, size, typeof(partition_entry_t));
             // The name takes entry_size - 56 bytes after the fixed fields. For 128-byte entries
             // that is 72 bytes, up to 36 characters. entry_size must be at least 56.
-            partition_info_t _t2 = new partition_info_t {
-                PartitionName = this.LoadString(filename, (long) (offset + size), (int) (entry_size - size))
+            partition_info_t info = new partition_info_t {
+                PartitionName = this.LoadString(filename, offset + size, (int) (entry_size - size))
             };
-            _t2.PartitionTypeGUID = this.CreateGUIDString(_t.PartitionTypeGUID1, _t.PartitionTypeGUID2, _t.PartitionTypeGUID3, _t.PartitionTypeGUID4).ToUpper();
-            _t2.PartitionTypeGUID_Printable = this.GetPrintGUID(_t2.PartitionTypeGUID).ToUpper();
-            _t2.UniquePartitionGUID = this.CreateGUIDString(_t.UniquePartitionGUID1, _t.UniquePartitionGUID2, _t.UniquePartitionGUID3, _t.UniquePartitionGUID4);
-            _t2.UniquePartitionGUID_Printable = this.GetPrintGUID(_t2.UniquePartitionGUID).ToUpper();
-            _t2.StartingLBA = _t.StartingLBA;
-            _t2.EndingLBA = _t.EndingLBA;
-            _t2.Attributes = _t.Attributes;
-            return _t2;
+            info.PartitionTypeGUID = this.CreateGUIDString(entry.PartitionTypeGUID1, entry.PartitionTypeGUID2, entry.PartitionTypeGUID3, entry.PartitionTypeGUID4).ToUpper();
+            info.PartitionTypeGUID_Printable = this.GetPrintGUID(info.PartitionTypeGUID).ToUpper();
+            info.UniquePartitionGUID = this.CreateGUIDString(entry.UniquePartitionGUID1, entry.UniquePartitionGUID2, entry.UniquePartitionGUID3, entry.UniquePartitionGUID4);
+            info.UniquePartitionGUID_Printable = this.GetPrintGUID(info.UniquePartitionGUID).ToUpper();
+            info.StartingLBA = entry.StartingLBA;
+            info.EndingLBA = entry.EndingLBA;
+            info.Attributes = entry.Attributes;
+            return info;
         }
 
         public List<partition_info_t> ParseGPTEntries(string filename, uint number_partition_entries, uint size_partition_entry)
