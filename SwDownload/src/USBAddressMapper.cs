@@ -168,7 +168,7 @@ namespace SwDownload
         {
             // get Device Parameter key
             RegistryKey hStart, hMI_00;
-            string vidpidkey, subKeyName;
+            string portName, subKeyName;
             RegistryKey key;
             string[] parts, addrParts;
             
@@ -190,17 +190,17 @@ namespace SwDownload
             {
                 key = hVidPid.OpenSubKey(string.Format(@"{0}\{1}\", vidpidKeyName, DEVICE_PARAM));
                 if (key == null) continue;
-                vidpidkey = (string)key.GetValue(PORT_NAME);
-                if (vidpidkey == null) continue;
-                if (vidpidkey.Length <= 3)
+                portName = (string)key.GetValue(PORT_NAME);
+                if (portName == null) continue;
+                if (portName.Length <= 3)
                     continue;
 
                 // PortName is expected as "COM" plus digits; dropping the first three characters
                 // leaves the number, e.g. "COM12" gives "12", which is compared as text with the
                 // requested port.
-                vidpidkey = vidpidkey.Substring(3, vidpidkey.Length - 3);
+                portName = portName.Substring(3, portName.Length - 3);
 
-                if (vidpidkey.CompareTo(usbInfo.Comport.ToString()) != 0)
+                if (portName.CompareTo(usbInfo.Comport.ToString()) != 0)
                     continue;
 
                 // With no MI_00 key the matching key is itself the physical device and its name is
@@ -247,7 +247,7 @@ namespace SwDownload
             // define variables
             RegistryKey hKey;
             RegistryKey subKey, hSubKey, parentKey;
-            string getVidPidkey, getVidPidkeyName, getAddressKeyName;
+            string portName, parentIdPrefix, parentKeyName;
             string[] parts, subParts;
 
             // open USB Entry
@@ -273,14 +273,14 @@ namespace SwDownload
                     if (hSubKey == null) continue;
 
                     // Getting Port Number
-                    getVidPidkey = (string)hSubKey.GetValue(PORT_NAME);
-                    if (getVidPidkey == null || getVidPidkey.Length <= 3) continue;
+                    portName = (string)hSubKey.GetValue(PORT_NAME);
+                    if (portName == null || portName.Length <= 3) continue;
 
                     // Remove COM from Port Name
-                    getVidPidkey = getVidPidkey.Substring(3, getVidPidkey.Length - 3);
+                    portName = portName.Substring(3, portName.Length - 3);
 
                     // Compare Parsed Result with the Port Number
-                    if (Convert.ToInt32(getVidPidkey) != virtualPort)
+                    if (Convert.ToInt32(portName) != virtualPort)
                         continue;
 
                     // Display Debug Window
@@ -291,11 +291,11 @@ namespace SwDownload
                     if (vidpidKeyName.EndsWith("MI_00"))
                     {
                         // subkey also has "&0000" postfix
-                        getVidPidkeyName = addressKeyName.Replace("&0000", "");
+                        parentIdPrefix = addressKeyName.Replace("&0000", "");
 
                         // MI_00 is child, find ParentIdPrefix in its parents
-                        getAddressKeyName = vidpidKeyName.Replace("&MI_00", "");
-                        parentKey = hKey.OpenSubKey(getAddressKeyName);
+                        parentKeyName = vidpidKeyName.Replace("&MI_00", "");
+                        parentKey = hKey.OpenSubKey(parentKeyName);
 
                         if (parentKey == null) continue;
 
@@ -304,8 +304,8 @@ namespace SwDownload
                             var prefixVal = parentKey.OpenSubKey(subkeyName).GetValue(PARENT_ID_PREFIX);
                             if (null == prefixVal) continue;
 
-                            UpdateDebugWindow(string.Format("{0} subKey: {1}\t parentIdPrefix: {2}\t ", getAddressKeyName, subkeyName, prefixVal.ToString()));
-                            if (getVidPidkeyName.Equals(prefixVal))
+                            UpdateDebugWindow(string.Format("{0} subKey: {1}\t parentIdPrefix: {2}\t ", parentKeyName, subkeyName, prefixVal.ToString()));
+                            if (parentIdPrefix.Equals(prefixVal))
                             {
                                 subParts = subkeyName.Split('&');
                                 // A matching parent whose name has fewer than four fields ends the
@@ -337,7 +337,7 @@ namespace SwDownload
             // define variables
             RegistryKey hKey;
             RegistryKey subKey, hSubKey, parentKey;
-            string getVidPidkey, getVidPidkeyName;
+            string portName, parentIdPrefix;
             string[] parts, subParts;
 
             // open USB Entry
@@ -361,14 +361,14 @@ namespace SwDownload
                     if (hSubKey == null) continue;
 
                     // Getting Port Number
-                    getVidPidkey = (string)hSubKey.GetValue(PORT_NAME);
-                    if (getVidPidkey == null || getVidPidkey.Length <= 3) continue;
+                    portName = (string)hSubKey.GetValue(PORT_NAME);
+                    if (portName == null || portName.Length <= 3) continue;
 
                     // Remove COM from Port Name
-                    getVidPidkey = getVidPidkey.Substring(3, getVidPidkey.Length - 3);
+                    portName = portName.Substring(3, portName.Length - 3);
 
                     // Compare Parsed Result with the Port Number
-                    if (Convert.ToInt32(getVidPidkey) != virtualPort)
+                    if (Convert.ToInt32(portName) != virtualPort)
                         continue;
 
                     // EndsWith needs a full suffix, so a partial strMI such as "MI_0" lets a
@@ -377,7 +377,7 @@ namespace SwDownload
                     if (vidpidKeyName.EndsWith(strMI))
                     {
                         // subkey also has "&0000" postfix
-                        getVidPidkeyName = addressKeyName.Substring(0, addressKeyName.Length - 5);
+                        parentIdPrefix = addressKeyName.Substring(0, addressKeyName.Length - 5);
 
                         // MI_00 is child, find ParentIdPrefix in its parents; the '&' before the tag
                         // goes with it.
@@ -387,7 +387,7 @@ namespace SwDownload
 
                         foreach (var subkeyName in parentKey.GetSubKeyNames())
                         {
-                            if (getVidPidkeyName.Equals(parentKey.OpenSubKey(subkeyName).GetValue(PARENT_ID_PREFIX)))
+                            if (parentIdPrefix.Equals(parentKey.OpenSubKey(subkeyName).GetValue(PARENT_ID_PREFIX)))
                             {
                                 subParts = subkeyName.Split('&');
                                 // A key name with fewer than four '&' fields gives null, as in the
@@ -420,7 +420,7 @@ namespace SwDownload
             // define variables
             RegistryKey hKey;
             RegistryKey subKey, hSubKey, subsubKey;
-            string getVidPidkey;
+            string portName;
             string[] parts;
 
             // open USB Entry
@@ -447,14 +447,14 @@ namespace SwDownload
                     if (hSubKey == null) continue;
 
                     // Getting Port Number
-                    getVidPidkey = (string)hSubKey.GetValue(PORT_NAME);
-                    if (getVidPidkey == null || getVidPidkey.Length <= 3) continue;
+                    portName = (string)hSubKey.GetValue(PORT_NAME);
+                    if (portName == null || portName.Length <= 3) continue;
 
                     // Remove COM from Port Name
-                    getVidPidkey = getVidPidkey.Substring(3, getVidPidkey.Length - 3);
+                    portName = portName.Substring(3, portName.Length - 3);
 
                     // Compare Parsed Result with the Port Number
-                    if (Convert.ToInt32(getVidPidkey) != virtualPort)
+                    if (Convert.ToInt32(portName) != virtualPort)
                         continue;
 
                     parts = vidpidKeyName.Split('&');
