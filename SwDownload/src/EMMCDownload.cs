@@ -26,7 +26,7 @@ namespace SwDownload
         /// The name is machine-wide, so every EMMCDownload instance in every process shares this
         /// one lock over Utility_FlattenMetaBuild.
         /// </summary>
-        Mutex buildFlatten_muxtex = new Mutex(false, "BUILD_FLATTEN_MUTEX");
+        Mutex buildFlatten_mutex = new Mutex(false, "BUILD_FLATTEN_MUTEX");
         private Phone phone;
         private Utility util = new Utility();
         private LogicalDriveDiff logicalDriveDiff = new LogicalDriveDiff();
@@ -889,7 +889,7 @@ namespace SwDownload
             {
                 if (!Directory.Exists(Log_FOLDER)) // check if SubSys Emmc Folder exists in C:\Talvavan\ folder
                 {
-                    if (!Directory.Exists(talvavanRootFolder)) // check if \Qualcomm\ folder exists in C:\ folder
+                    if (!Directory.Exists(talvavanRootFolder)) // check if \Talvavan\ folder exists in C:\ folder
                     {
                         DirectoryInfo talvavanFolder = System.IO.Directory.CreateDirectory(talvavanRootFolder);
 
@@ -1429,7 +1429,7 @@ namespace SwDownload
                 // The mutex is named, so it is shared by every process on the machine, and
                 // flattening runs one at a time across test stations. WaitOne has no timeout and
                 // blocks until the holder releases it.
-                buildFlatten_muxtex.WaitOne();
+                buildFlatten_mutex.WaitOne();
                 if (File.Exists(content_xml) == false)
                 {
                     throw new Exception("Failed to find the file " + content_xml);
@@ -1465,7 +1465,7 @@ namespace SwDownload
             {
                 // Release runs on every exit. WaitOne is the first call inside the try, and an
                 // AbandonedMutexException there still gives this thread ownership.
-                buildFlatten_muxtex.ReleaseMutex();
+                buildFlatten_mutex.ReleaseMutex();
                 UpdateDebugWindow("Unlocking Mutex for flattening process");
             }
 
@@ -1474,9 +1474,7 @@ namespace SwDownload
 
         string AdjustPathsToWindows(string path)
         {
-            string url;
-            url = path.Replace("/", @"\");
-            return url;
+            return path.Replace("/", @"\");
         }
 
         string CombineSourcePathWithFile(string sourcePath, string path, string file)
@@ -1509,9 +1507,7 @@ namespace SwDownload
 
         string CombineSourcePathWithFile(string path, string file)
         {
-            string destination;
-            destination = path + @"\" + file;
-            return destination;
+            return path + @"\" + file;
         }
     }
 
