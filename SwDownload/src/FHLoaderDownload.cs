@@ -272,9 +272,9 @@ namespace SwDownload
 
                 // Digest files may be separated by spaces or commas. A bare name resolves to the
                 // build directory, and at least one file must remain.
-                string[] RawProgramFileSplited = DigestFileList.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-                List<String> RawProgramFile_List = new List<String>();
-                foreach (string s in RawProgramFileSplited)
+                string[] DigestFileSplited = DigestFileList.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                List<String> DigestFile_List = new List<String>();
+                foreach (string s in DigestFileSplited)
                 {
                     string dir = Path.GetDirectoryName(s);
                     string file = s;
@@ -289,15 +289,15 @@ namespace SwDownload
                     }
                     // Unlike the flat-build steps, full paths are passed on, so digest files may
                     // come from different directories.
-                    RawProgramFile_List.Add(file);
+                    DigestFile_List.Add(file);
                 }
-                if (RawProgramFile_List.Count == 0)
+                if (DigestFile_List.Count == 0)
                 {
                     UpdateDebugWindow("Invalid parameters");
                     return false;
                 }
 
-                fhl.FHLoaderSetGoldenDigestPerFileList(RawProgramFile_List);
+                fhl.FHLoaderSetGoldenDigestPerFileList(DigestFile_List);
                 UpdateDebugWindow("Set golden digest file list successfully\r\n");
                 return true;
             }
@@ -563,12 +563,12 @@ namespace SwDownload
                 }
 
 
-                string[] RawProgramFileSplited = XmlFileString.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] XmlFileSplited = XmlFileString.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // The parameter is reused to build the output: the file names joined by commas
                 // with no spaces. Example: "a.xml, b.xml" becomes "a.xml,b.xml".
                 XmlFileString = "";  //This parameter will bec converted to files's name string, output 
                                                
-                foreach (string s in RawProgramFileSplited)
+                foreach (string s in XmlFileSplited)
                 {
                     string dir = Path.GetDirectoryName(s);
                     string file = Path.GetFileName(s);
@@ -862,7 +862,7 @@ namespace SwDownload
                 // The file name encodes pattern, start sector, sector count and sector size, so
                 // one cached file serves every later request with the same values. Example: zero
                 // pattern, start "0", 256 sectors of 512 bytes gives Zero_Out_0_256_512.bin.
-                if ((int)patten == 0)
+                if (patten == EMPTY_PATTEN.EMPTY_PATTEN_ALL_0)
                 {
                     emptyfile = Path.Combine(imageDir, "Zero_Out_" + startSector + "_" + numPartitionSectors.ToString() + "_" + sectorSizeInBytes.ToString() + ".bin");
                 }
@@ -880,7 +880,7 @@ namespace SwDownload
                     using (FileStream writer = File.OpenWrite(emptyfile))
                     {
                         var sector = new byte[sectorSizeInBytes];
-                        if((int)patten == 0)
+                        if(patten == EMPTY_PATTEN.EMPTY_PATTEN_ALL_0)
                             Array.Clear(sector, 0, (int)sectorSizeInBytes);
                         else
                             memset(sector, 255, (int)sectorSizeInBytes);
@@ -904,7 +904,7 @@ namespace SwDownload
                     }
 
                     var sector = new byte[sectorSizeInBytes];
-                    if ((int)patten == 0)
+                    if (patten == EMPTY_PATTEN.EMPTY_PATTEN_ALL_0)
                         Array.Clear(sector, 0, (int)sectorSizeInBytes);
                     else
                         memset(sector, 255, (int)sectorSizeInBytes);
@@ -1547,9 +1547,9 @@ namespace SwDownload
                     // The sector count rounds up so that the last partial sector is read too. Example:
                     // a 300,000-byte size gives 586 sectors (586 × 512 = 300,032), and size_in_KB
                     // becomes 292.
-                    program1.SetAttribute("num_partition_sectors", ((fileSize + SECTOR_SIZE_IN_BYTES - 1) / (long)SECTOR_SIZE_IN_BYTES).ToString());
+                    program1.SetAttribute("num_partition_sectors", ((fileSize + SECTOR_SIZE_IN_BYTES - 1) / SECTOR_SIZE_IN_BYTES).ToString());
                     program1.SetAttribute("physical_partition_number", PartitionNumber.ToString());
-                    program1.SetAttribute("size_in_KB", ((long)fileSize / 1024).ToString());
+                    program1.SetAttribute("size_in_KB", (fileSize / 1024).ToString());
                     program1.SetAttribute("sparse", "false");
                     program1.SetAttribute("start_byte_hex", "0x0");
                     program1.SetAttribute("start_sector", StartSector);
