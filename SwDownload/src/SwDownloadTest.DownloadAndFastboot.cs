@@ -655,8 +655,8 @@ namespace SwDownload
             int timeoutInMilliSecs_CmdProcessExit = timeout_CmdProcessExit_InSecs * 1000;
             int timeoutInMilliSecs_CmdResponse = timeout_WaitCommandResponse_InSecs * 1000;
 
-            double temp;
-            double temp2;
+            double fileTimeInSecs;
+            double fileSizeInMB;
             double DownloadTimeForAllFilesInSecs;
             double totalFileSizeInMB;
             fastbootOutput = "";
@@ -785,14 +785,14 @@ namespace SwDownload
                        throw new System.Exception("Failed to program the command " + runCommand);
                    }
 
-                   temp = 0;
-                   temp2 = 0;
-                   // FastBootThroughput returns size in MB first (temp2) and time in seconds
-                   // second (temp), matching the log line below.
-                   FastBootThroughput(output, sApImageFileName, out temp2, out temp);
-                   UpdateDebugWindow(string.Format("File: {0}\r\nSize: {1} MB\r\nDownload Time: {2} Secs\r\n", sApImageFileName, temp2, temp));
-                   DownloadTimeForAllFilesInSecs += temp;
-                   totalFileSizeInMB += temp2;
+                   fileTimeInSecs = 0;
+                   fileSizeInMB = 0;
+                   // FastBootThroughput returns size in MB first (fileSizeInMB) and time in seconds
+                   // second (fileTimeInSecs), matching the log line below.
+                   FastBootThroughput(output, sApImageFileName, out fileSizeInMB, out fileTimeInSecs);
+                   UpdateDebugWindow(string.Format("File: {0}\r\nSize: {1} MB\r\nDownload Time: {2} Secs\r\n", sApImageFileName, fileSizeInMB, fileTimeInSecs));
+                   DownloadTimeForAllFilesInSecs += fileTimeInSecs;
+                   totalFileSizeInMB += fileSizeInMB;
                    // Clearing actionParam keeps an unrecognised name from reusing the previous
                    // file's partition.
                    actionParam = sApImageFileName = "";
@@ -841,8 +841,8 @@ namespace SwDownload
 
             int timeoutInMilliSecs = timeoutInSecs * 1000;
 
-            double temp;
-            double temp2;
+            double fileTimeInSecs;
+            double fileSizeInMB;
             double DownloadTimeForAllFilesInSecs;
             double totalFileSizeInMB;
             SwDownloadErrCode = 0;
@@ -966,12 +966,12 @@ namespace SwDownload
                         throw new System.Exception("Failed to program the command " + runCommand);
                     }
 
-                    temp = 0;
-                    temp2 = 0;
-                    FastBootThroughput(output, sApImageFileName, out temp2, out temp);
-                    UpdateDebugWindow(string.Format("File: {0}\r\nSize: {1} MB\r\nDownload Time: {2} Secs\r\n", sApImageFileName, temp2, temp));
-                    DownloadTimeForAllFilesInSecs += temp;
-                    totalFileSizeInMB += temp2;
+                    fileTimeInSecs = 0;
+                    fileSizeInMB = 0;
+                    FastBootThroughput(output, sApImageFileName, out fileSizeInMB, out fileTimeInSecs);
+                    UpdateDebugWindow(string.Format("File: {0}\r\nSize: {1} MB\r\nDownload Time: {2} Secs\r\n", sApImageFileName, fileSizeInMB, fileTimeInSecs));
+                    DownloadTimeForAllFilesInSecs += fileTimeInSecs;
+                    totalFileSizeInMB += fileSizeInMB;
                     actionParam = sApImageFileName = "";
                 }
 

@@ -1,4 +1,3 @@
-#region Microsoft.VisualStudio.TestTools.UnitTesting
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,9 +6,6 @@ using System.Xml;
 using QC.QMSLPhone;
 using QC.QTMDotNetKernelInterface;
 using RawProgramParser;
-using Iter = System.Collections.IEnumerator;
-
-#endregion
 
 namespace SwDownload
 {
@@ -167,8 +163,8 @@ namespace SwDownload
                                 const double kilobyte = 1024.0;
                                 const double millisecondsPerSec = 1000.0;
 
-                                double totalFilesSizeBytes1KB = (double)(totalFilesSizeBytes) / kilobyte;
-                                double totalTimeSpentInSecs = (double)(totalTimeSpentInMilliSecs) / millisecondsPerSec;
+                                double totalFilesSizeBytes1KB = totalFilesSizeBytes / kilobyte;
+                                double totalTimeSpentInSecs = totalTimeSpentInMilliSecs / millisecondsPerSec;
                                 // Bytes and milliseconds become KB per second. For example,
                                 // 2,097,152 bytes in 4000 ms is 2048 KB over 4 s, which gives 512
                                 // KB/s.
@@ -303,8 +299,8 @@ namespace SwDownload
                                 const double kilobyte = 1024.0;
                                 const double millisecondsPerSec = 1000.0;
 
-                                double totalFilesSizeBytes1KB = (double)(totalFilesSizeBytes) / kilobyte;
-                                double totalTimeSpentInSecs = (double)(totalTimeSpentInMilliSecs) / millisecondsPerSec;
+                                double totalFilesSizeBytes1KB = totalFilesSizeBytes / kilobyte;
+                                double totalTimeSpentInSecs = totalTimeSpentInMilliSecs / millisecondsPerSec;
                                 swDownloadThroughput = totalFilesSizeBytes1KB / totalTimeSpentInSecs;
 
 
@@ -651,12 +647,12 @@ namespace SwDownload
 					// the image folder.
 					string DirPath = Path.GetDirectoryName(strRawProgramFilePath);
 					
-					XmlDocument argF = new XmlDocument();
+					XmlDocument digestXml = new XmlDocument();
 					// The output has the form <data><getsha256digest filename="..."
 					// digest="..."/>...</data>. That is the element and attribute names
 					// QPHONEMS_FireHoseSetDigestFromXml reads back.
-					XmlElement dataNode = argF.CreateElement("data");
-					argF.AppendChild(dataNode);
+					XmlElement dataNode = digestXml.CreateElement("data");
+					digestXml.AppendChild(dataNode);
 
 					foreach( string file in fileList)
 					{
@@ -665,17 +661,17 @@ namespace SwDownload
 						phone.QPHONEMS_HashFileSHA256(Path.Combine(DirPath, file), 512, 0, 0, out SHA256Hash);
 
 						// create a new node
-						XmlElement NodeHash = argF.CreateElement("getsha256digest");
+						XmlElement NodeHash = digestXml.CreateElement("getsha256digest");
 
 						// set the filename attribute
-						XmlAttribute fatributeFilename = argF.CreateAttribute("filename");
-						fatributeFilename.Value = file;
-						NodeHash.Attributes.Append(fatributeFilename);
+						XmlAttribute filenameAttribute = digestXml.CreateAttribute("filename");
+						filenameAttribute.Value = file;
+						NodeHash.Attributes.Append(filenameAttribute);
 
 						// set the hash attribute
-						XmlAttribute fatributeDigest = argF.CreateAttribute("digest");
-						fatributeDigest.Value = SHA256Hash;
-						NodeHash.Attributes.Append(fatributeDigest);
+						XmlAttribute digestAttribute = digestXml.CreateAttribute("digest");
+						digestAttribute.Value = SHA256Hash;
+						NodeHash.Attributes.Append(digestAttribute);
 
 						dataNode.AppendChild(NodeHash);
 					}
@@ -684,9 +680,9 @@ namespace SwDownload
 					// program file. The name keeps only the base name, so rawprogram0.xml becomes
 					// rawprogram0.digest.
 					if( strDigestXmlDirectory == "")
-						argF.Save( Path.Combine(DirPath, Path.GetFileNameWithoutExtension(strRawProgramFilePath)) + ".digest");
+						digestXml.Save( Path.Combine(DirPath, Path.GetFileNameWithoutExtension(strRawProgramFilePath)) + ".digest");
 					else
-						argF.Save( Path.Combine( strDigestXmlDirectory, Path.GetFileNameWithoutExtension(strRawProgramFilePath)) + ".digest");
+						digestXml.Save( Path.Combine( strDigestXmlDirectory, Path.GetFileNameWithoutExtension(strRawProgramFilePath)) + ".digest");
 
 				}
 
@@ -738,10 +734,10 @@ namespace SwDownload
 
 					string DigestFilePath = Path.GetDirectoryName(digestfile);
 
-					XmlDocument argF = new XmlDocument();
-					argF.Load(digestfile);
+					XmlDocument digestXml = new XmlDocument();
+					digestXml.Load(digestfile);
 
-					XmlNodeList digests = argF.GetElementsByTagName("getsha256digest");
+					XmlNodeList digests = digestXml.GetElementsByTagName("getsha256digest");
 					
 					foreach (XmlNode digest in digests)
 					{

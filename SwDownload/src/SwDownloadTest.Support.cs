@@ -1044,8 +1044,7 @@ namespace SwDownload
         private string DisplayInfoOnSwDownloadErrorCode(int errorCode)
         {
             string info = "";
-            int index = errorCode;
-            switch (index)
+            switch (errorCode)
             {
                 case 1:
                     info = "QMSL_DOWNLOAD_FILE_NOT_FOUND";
@@ -1161,5 +1160,5 @@ namespace SwDownload
             Env.QTMInfo.SetErrorCode(errorCode);
         }
 #endregion
-    }/*End Testlibrary*/
+    }/*End SwDownloadTest*/
 }/*End SwDownload*/

@@ -486,18 +486,18 @@ namespace SwDownload
 
                     if (digits.Length > 1)
                     {
-                        int k1 = 0;
+                        int byteIndex = 0;
                         // The loop stops at Length - 1, so with an odd digit count the last digit
                         // is dropped. Only the first half of nV_input is filled, and the rest
                         // stays zero.
-                        for (int k2 = 0; k2 < digits.Length - 1; k2 += 2)
+                        for (int digitIndex = 0; digitIndex < digits.Length - 1; digitIndex += 2)
                         {
                             // Each output byte packs two parsed digits with the later one in the
                             // high nibble: digits {1,2,3,4} give bytes 0x21, 0x43. This assumes
                             // ConvertStringToByteArray yields one value per hex character.
-                            nV_input[k1] = (byte)(digits[k2 + 1] << 4);
-                            nV_input[k1] += digits[k2];
-                            k1++;
+                            nV_input[byteIndex] = (byte)(digits[digitIndex + 1] << 4);
+                            nV_input[byteIndex] += digits[digitIndex];
+                            byteIndex++;
                         }
                     }
                     else
@@ -569,9 +569,9 @@ namespace SwDownload
                     // stored least significant byte first. For example, bytes {0x34, 0x12} with
                     // nvNumBytes 2 give "0x1234". nvNumBytes larger than MAX_IMAGE_DIGEST_ENTRY
                     // indexes past the buffer and throws.
-                    for (int i1 = nvNumBytes - 1, j = 0; i1 >= 0; i1--, j++)
+                    for (int i = nvNumBytes - 1, j = 0; i >= 0; i--, j++)
                     {
-                        bytes[j] = digits[i1];
+                        bytes[j] = digits[i];
                     }
 
                     util.ConvertByteArrayToHexString(bytes, nvNumBytes, out s);
