@@ -241,11 +241,11 @@ namespace SwDownload
                    throw new Exception("Directory :" + sDirectoryName + "does not exists");
                }
                // The bare name is kept for the error message.
-               string sWaveformFileName = sFilename;
+               string sFileNameOnly = sFilename;
                sFilename = System.IO.Path.Combine(sDirectoryName, sFilename);
                if (!File.Exists(sFilename))
                {
-                   throw new Exception("File :" + sWaveformFileName + "does not exists in the Directory " + sDirectoryName);
+                   throw new Exception("File :" + sFileNameOnly + "does not exists in the Directory " + sDirectoryName);
                }
                
                UpdateDebugWindow("Starting QPHONEMS_SaharaArmPrgDownload\r\n");
@@ -565,10 +565,9 @@ namespace SwDownload
             UpdateDebugWindow("------------------------Util_LogicalDriveToPhysicalDrive------------------------\r\n");
             try
             {
-                string sToken = token;
                 // The token is written in full to the debug window before it is set.
-                UpdateDebugWindow("Setting the token to be " + sToken);
-                phone.QPHONEMS_SetFactoryToken(sToken);
+                UpdateDebugWindow("Setting the token to be " + token);
+                phone.QPHONEMS_SetFactoryToken(token);
                 return true;
             }
             catch (Exception ex)
@@ -1027,11 +1026,9 @@ namespace SwDownload
                 strFastBootExe += token;
 
                 string runCommand = strFastBootExe + " " + fastBootParams + " " + file;
-                string tempRun = "";
-                tempRun = runCommand;
 
                 UpdateDebugWindow("Executing the command " + runCommand);
-                string output = ExecuteCommand(tempRun, timeoutMilliSecForEveryCommand);
+                string output = ExecuteCommand(runCommand, timeoutMilliSecForEveryCommand);
 
                 // Output that does not match leaves SwDownloadErrCode at 0 and skips
                 // Verify_Error_Type.
@@ -1077,13 +1074,11 @@ namespace SwDownload
                 strFastBootExe += token;
 
                 string runCommand = strFastBootExe + " reboot";
-                string tempRun = "";
-                tempRun = runCommand;
 
                 UpdateDebugWindow("Executing the command " + runCommand);
                 // The reboot waits a fixed 1000 ms and succeeds only if the output matches
                 // fastbootRebootRegular.
-                string output = ExecuteCommand(tempRun, 1000);
+                string output = ExecuteCommand(runCommand, 1000);
 
                 if (System.Text.RegularExpressions.Regex.IsMatch(output, fastbootRebootRegular))
                 {
