@@ -26,16 +26,16 @@ namespace SwDownload.Tests
         public EMMCDownloadTests()
         {
             Record(USB + @"VID_05C6&PID_9008\5&1a2b3c4d&0&3\Device Parameters", "PortName", "COM12");
-            Record(USB + @"VID_05C6&PID_9008\5&1a2b3c4d&0&3", "FriendlyName", "Qualcomm HS-USB QDLoader 9008 (COM12)");
+            Record(USB + @"VID_05C6&PID_9008\5&1a2b3c4d&0&3", "FriendlyName", "Talvavan HS-USB QDLoader 9008 (COM12)");
             Record(USB + @"VID_05C6&PID_9008\5&1a2b3c4d&0&3", "LocationInformation", "Port_#0003.Hub_#0001");
             Record(USB + @"VID_05C6&PID_9091\5&1a2b3c4d&0&4", "ParentIDPrefix", "6&3c4d5e6f&0");
             Record(USB + @"VID_05C6&PID_9091\5&1a2b3c4d&0&4", "LocationInformation", "Port_#0004.Hub_#0001");
             Record(USB + @"VID_05C6&PID_9091&MI_00\6&3c4d5e6f&0&0000\Device Parameters", "PortName", "COM13");
-            Record(USB + @"VID_05C6&PID_9091&MI_00\6&3c4d5e6f&0&0000", "FriendlyName", "Qualcomm HS-USB Diagnostics 9091 (COM13)");
+            Record(USB + @"VID_05C6&PID_9091&MI_00\6&3c4d5e6f&0&0000", "FriendlyName", "Talvavan HS-USB Diagnostics 9091 (COM13)");
             Record(USB + @"VID_05C6&PID_9091&MI_02\6&3c4d5e6f&0&0002\Device Parameters", "PortName", "COM14");
             Record(USB + @"VID_05C6&PID_9091&MI_14\6&3c4d5e6f&0&0014", "ParentIDPrefix", "7&1f2e3d&0");
-            Record(@"SYSTEM\CurrentControlSet\Enum\USBSTOR\Disk&Ven_Qualcomm&Prod_MMC_Storage\7&1f2e3d&0&000000", "FriendlyName", "Qualcomm MMC Storage");
-            string disk = @"\??\USBSTOR#Disk&Ven_Qualcomm&Prod_MMC_Storage#7&1f2e3d&0&000000#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}";
+            Record(@"SYSTEM\CurrentControlSet\Enum\USBSTOR\Disk&Ven_Talvavan&Prod_MMC_Storage\7&1f2e3d&0&000000", "FriendlyName", "Talvavan MMC Storage");
+            string disk = @"\??\USBSTOR#Disk&Ven_Talvavan&Prod_MMC_Storage#7&1f2e3d&0&000000#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}";
             Record(@"SYSTEM\MountedDevices", @"\DosDevices\E:", Encoding.Unicode.GetBytes(disk));
             Record(@"SYSTEM\MountedDevices", @"\??\Volume{0a1b2c3d-0000-0000-0000-000000000001}", Encoding.Unicode.GetBytes(disk));
         }
